@@ -1,0 +1,26 @@
+using com.prideren.omne.om;
+
+namespace com.prideren.omne.ose
+{
+	/// <summary> Class to respond to a timeout of a delayed watch deactivation request
+	/// on a WatchInfo.
+	/// </summary>
+
+public class TimeOutHandler: com.prideren.omne.om.Observer
+{
+    public TimeOutHandler()
+	{
+	}
+	
+	/// <summary> Method to handle updates from an Observable Request.
+	/// 
+    /// This method should <b>NEVER</b> throw an exception.
+	/// </summary>
+	public void  update(com.prideren.omne.om.Observable oRq, object oArg)
+	{
+			OMRequest oRq_x = (OMRequest) oRq;
+			WatchInfo oWatch = (WatchInfo) oRq_x.OMgetContext();
+			oWatch.notifyTimeOut();
+        }
+    }
+}

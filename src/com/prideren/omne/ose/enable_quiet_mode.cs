@@ -1,0 +1,28 @@
+using System;
+using com.prideren.omne.om;
+
+namespace com.prideren.omne.ose
+{
+public class enable_quiet_mode : OseStdPage
+{
+    public enable_quiet_mode()
+  {
+  }
+
+  public override void OMrunPage(OMNEVerse oVerse, string sDeviceName, OMNM oReadNM, OMMessage oWriteMsg, string sLang)
+  {
+    OmneStreamEngine oSe = getEngine();
+    oSe.PRO_bQuietMode = true;
+    if (oSe.PRO_oCmdCb != null)
+    {
+      try
+      {
+        oSe.PRO_oCmdCb.notify(1, null);
+      }
+      catch (Exception)
+      {
+      }
+    }
+  }
+}
+}

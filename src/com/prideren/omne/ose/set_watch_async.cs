@@ -1,0 +1,29 @@
+using System;
+using System.Collections;
+using com.prideren.omne.om;
+
+namespace com.prideren.omne.ose
+{
+public class set_watch_async : OmneStreamEnginePage
+{
+    public set_watch_async()
+  {
+    OMsetHelp(
+              "MNM_OMNESTREAMENGINE_NAME 1 data MNM_INDEX_FIELD 1 data + \n"
+    );
+  }
+
+  public override void OMrunPage(OMNEVerse oVerse, string sDeviceName, OMNM oReadNM, OMMessage oWriteMsg, string sLang)
+  {
+    OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
+    int iIndex = OMPage.getParamInt(oReadNM, 53005);
+    IList oWatches = oSe.getWatchList();
+    if (iIndex < 0 || iIndex >= oWatches.Count)
+    {
+      throw OMErrors.OMcreate(6, this, "set_watch_async");
+    }
+
+    oSe.setAsync((WatchInfo)oWatches[iIndex]);
+  }
+}
+}

@@ -1,0 +1,310 @@
+namespace com.prideren.omne.ose
+{
+	using OMErrors = com.prideren.omne.om.OMErrors;
+	using OMField = com.prideren.omne.om.OMField;
+	using OMNM = com.prideren.omne.om.OMNM;
+	using OMPrimal = com.prideren.omne.om.OMPrimal;
+	using System;
+
+	public class ElseCounter : OMPrimal
+	{
+
+	  internal WatchInfo PRO_oWatch;
+	  internal ElseMeter PRO_oMeter;
+	  internal System.Collections.IDictionary PRO_oCounters; // <String, ElseMeter>
+	  internal DateTime PRO_oStartTime;
+	  internal DateTime PRO_oResetTime;
+
+	  protected internal ElseCounter(WatchInfo oWatch)
+	  {
+		PRO_oWatch = oWatch;
+		PRO_oStartTime = System.DateTime.Now;
+		PRO_oResetTime = System.DateTime.Now;
+
+		// hack: if a subscription has a zero length data value, then
+		// there will be multiple messages on a single watch.
+		foreach (OMField oField in PRO_oWatch.getSubscriptions())
+		{
+		  if (oField.OMgetCurLen() == 0)
+		  {
+			PRO_oCounters = new System.Collections.Hashtable();
+			break;
+		  }
+		}
+		PRO_oMeter = new ElseMeter();
+	  }
+
+	  public void inc(OMNM oNm)
+	  {
+
+		if (PRO_oCounters != null)
+		{
+		  ElseMeter oMeter;
+		  string sKey = getKey(oNm);
+
+		  if ((oMeter = (ElseMeter)PRO_oCounters[sKey]) == null)
+		  {
+			oMeter = new ElseMeter();
+			PRO_oCounters[sKey] = oMeter;
+		  }
+
+		  oMeter.PRO_lMsgs++;
+		  oMeter.PRO_lBytes = oMeter.PRO_lBytes + oNm.OMgetCurMsgLen();
+		}
+
+		PRO_oMeter.PRO_lMsgs++;
+		PRO_oMeter.PRO_lBytes = PRO_oMeter.PRO_lBytes + oNm.OMgetCurMsgLen();
+	  }
+
+	  public long messages()
+	  {
+		return PRO_oMeter.PRO_lMsgs;
+	  }
+
+	  public long messages(string[] asKeys)
+	  {
+
+		long lRet = -1;
+
+		if (PRO_oCounters != null)
+		{
+		  string sKey = getKey(asKeys);
+
+		  ElseMeter oMeter = (ElseMeter)PRO_oCounters[sKey];
+
+		  if (oMeter != null)
+		  {
+			lRet = oMeter.PRO_lMsgs;
+		  }
+		}
+		else
+		{
+		  lRet = PRO_oMeter.PRO_lMsgs;
+		}
+
+		return lRet;
+	  }
+
+	  public long bytes()
+	  {
+		return PRO_oMeter.PRO_lBytes;
+	  }
+
+	  public long bytes(string[] asKeys)
+	  {
+
+		long lRet = -1;
+
+		if (PRO_oCounters != null)
+		{
+		  string sKey = getKey(asKeys);
+
+		  ElseMeter oMeter = (ElseMeter)PRO_oCounters[sKey];
+
+		  if (oMeter != null)
+		  {
+			lRet = oMeter.PRO_lBytes;
+		  }
+		}
+		else
+		{
+		  lRet = PRO_oMeter.PRO_lBytes;
+		}
+
+		return lRet;
+	  }
+
+	  public double msgRate()
+	  {
+		return rate(PRO_oMeter.PRO_lMsgs);
+	  }
+
+	  public double msgRate(string[] asKeys)
+	  {
+		return rate(messages(asKeys));
+	  }
+
+	  public double byteRate()
+	  {
+		return rate(PRO_oMeter.PRO_lBytes);
+	  }
+
+	  public double byteRate(string[] asKeys)
+	  {
+		return rate(bytes(asKeys));
+	  }
+
+	  public void reset()
+	  {
+		PRO_oResetTime = DateTime.Now;
+		PRO_oMeter = new ElseMeter();
+
+		if (PRO_oCounters != null)
+		{
+		  PRO_oCounters = new System.Collections.Hashtable();
+		}
+	  }
+
+	  public override string ToString()
+	  {
+
+		System.Text.StringBuilder oDump = new System.Text.StringBuilder();
+		System.Text.StringBuilder oKey = new System.Text.StringBuilder();
+		OMField[] aiKeys;
+		ElseMeter oMeter;
+		System.Collections.IList oList;
+		string sKey;
+		System.DateTime oNow = System.DateTime.Now;
+
+		aiKeys = PRO_oWatch.getSubscriptions();
+
+		int i;
+		double ff, dd, rr;
+		long tt, mm;
+		for (i = 0; i < aiKeys.Length; i++)
+		{
+		  oKey.Append(aiKeys[i].OMgetFieldId());
+		  oKey.Append("<");
+		  if (aiKeys[i].OMgetCurLen() > 0)
+		  {
+			oKey.Append(aiKeys[i].OMgetDataString());
+		  }
+		  oKey.Append(">");
+		  if (i < aiKeys.Length - 1)
+		  {
+			oKey.Append(".");
+		  }
+		}
+
+		sKey = oKey.ToString();
+
+		TimeSpan totalTime = oNow.Subtract(PRO_oStartTime);
+		TimeSpan resetTime = oNow.Subtract(PRO_oResetTime);
+
+		oDump.Append("     Key : " + sKey + "\n");
+		tt = (PRO_oStartTime.Ticks - 621355968000000000L) / 10000000;
+		mm = PRO_oStartTime.Millisecond;
+		oDump.Append(" Started : " + tt + ".");
+		oDump.Append("" + mm.ToString("000"));
+		oDump.Append(" (" + totalTime.Seconds + ".");
+		oDump.Append(totalTime.Milliseconds.ToString("000"));
+		oDump.Append(" seconds ago)\n");
+
+		tt = (PRO_oResetTime.Ticks - 621355968000000000L) / 10000000;
+		mm = PRO_oResetTime.Millisecond;
+		oDump.Append("   Reset : " + tt + ".");
+		oDump.Append("" + mm.ToString("000"));
+		oDump.Append(" (" + resetTime.Seconds + ".");
+		oDump.Append(resetTime.Milliseconds.ToString("000"));
+		oDump.Append(" seconds ago)\n");
+		oDump.Append("\n");
+
+		ff = resetTime.TotalSeconds;
+		if (ff == 0)
+		{
+		  ff = 1;
+		}
+
+		if (PRO_oCounters == null)
+		{
+		  dd = PRO_oMeter.PRO_lMsgs / ff;
+		  rr = PRO_oMeter.PRO_lBytes / ff;
+
+		  oDump.Append("Messages : " + string.Format("{0,12}", PRO_oMeter.PRO_lMsgs) + " ");
+		  oDump.Append("(" + string.Format("{0,12:0.000}", dd) + " per sec)\n");
+		  oDump.Append("   Bytes : " + string.Format("{0,12}", PRO_oMeter.PRO_lBytes) + " ");
+		  oDump.Append("(" + string.Format("{0,12:0.000}", rr) + " per sec)\n");
+
+		}
+		else
+		{
+
+		  oList = new System.Collections.ArrayList(PRO_oCounters.Keys);
+
+		  oDump.Append("    Messages       Messages          Bytes          Bytes         Key\n");
+		  oDump.Append("                 per second                    per second\n");
+		  oDump.Append("\n");
+		  for (i = 0; i < oList.Count; i++)
+		  {
+
+			sKey = (string)oList[i];
+			oMeter = (ElseMeter)PRO_oCounters[sKey];
+
+			dd = oMeter.PRO_lMsgs / ff;
+			rr = oMeter.PRO_lBytes / ff;
+
+			oDump.Append(string.Format("{0,12}   {1,12:0.000}   {2,12}   {3,12:0.000}    ", oMeter.PRO_lMsgs, dd, oMeter.PRO_lBytes, rr));
+			oDump.Append(sKey);
+			oDump.Append("\n");
+		  }
+
+		  dd = PRO_oMeter.PRO_lMsgs / ff;
+		  rr = PRO_oMeter.PRO_lBytes / ff;
+
+		  oDump.Append("\n");
+		  oDump.Append(string.Format("{0,12}   {1,12:0.000}   {2,12}   {3,12:0.000}    ", PRO_oMeter.PRO_lMsgs, dd, PRO_oMeter.PRO_lBytes, rr));
+		  oDump.Append("Total");
+		  oDump.Append("\n");
+		}
+
+		return oDump.ToString();
+	  }
+
+	  private double rate(long lVal)
+	  {
+
+		System.DateTime oNow = System.DateTime.Now;
+
+		TimeSpan oReset = oNow.Subtract(PRO_oResetTime);
+
+		double dRet = oReset.TotalSeconds;
+		if (dRet == 0)
+		{
+		  return 0;
+		}
+
+		return lVal / dRet;
+	  }
+
+	  private string getKey(OMNM oNm)
+	  {
+
+		System.Text.StringBuilder sb = new System.Text.StringBuilder();
+		int iFid;
+		string sVal;
+
+		foreach (OMField oField in PRO_oWatch.getSubscriptions())
+		{
+		  iFid = oField.OMgetFieldId();
+		  sVal = oNm.OMgetDataString(iFid, 0);
+		  sb.Append(iFid + "=" + sVal + " ");
+		}
+
+		return sb.ToString();
+	  }
+
+	  private string getKey(string[] sKeys)
+	  {
+
+		System.Text.StringBuilder sb = new System.Text.StringBuilder();
+		OMField[] aiFids = PRO_oWatch.getSubscriptions();
+		int iFid;
+		string sVal;
+
+		if (aiFids.Length != sKeys.Length)
+		{
+		  throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "getKey");
+		}
+
+		for (int i = 0; i < sKeys.Length; i++)
+		{
+		  iFid = aiFids[i].OMgetFieldId();
+		  sVal = sKeys[i];
+		  sb.Append(iFid + "=" + sVal + " ");
+		}
+
+		return sb.ToString();
+	  }
+	}
+
+}

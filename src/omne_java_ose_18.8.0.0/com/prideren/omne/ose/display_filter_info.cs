@@ -1,0 +1,42 @@
+namespace com.prideren.omne.ose
+{
+	using OMNEVerse = com.prideren.omne.om.OMNEVerse;
+	using OMNM = com.prideren.omne.om.OMNM;
+	using OMMessage = com.prideren.omne.om.OMMessage;
+	using OMPage = com.prideren.omne.om.OMPage;
+	using System.Text;
+
+	public class display_filter_info : OmneStreamEnginePage
+	{
+
+	  public display_filter_info() : base()
+	  {
+	  }
+
+	  public override void OMrunPage(OMNEVerse oVerse, string sDeviceName, OMNM oReadNM, OMMessage oWriteMsg, string sLang)
+	  {
+
+		OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
+
+		OMNM oNm;
+		FilterInfo oInfo;
+		System.Collections.IList oList = oSe.getFilterList();
+		StringBuilder sb;
+
+		for (int i = 0; i < oList.Count; i++)
+		{
+
+		  oInfo = (FilterInfo)oList[i];
+
+		  oNm = new OMNM();
+		  sb = new StringBuilder();
+
+		  oInfo.OMdump(sb);
+
+		  appendText(oWriteMsg, oNm, sb.ToString());
+		}
+
+	  }
+	}
+
+}
