@@ -235,8 +235,19 @@ public class OMEnc {
     return PRO_oCache.TryGetValue(sPage, out oObj) ? oObj : null;
   }
 
+  // a class package.page of a loaded assembly, or of one that a loaded assembly references
   protected virtual object createInstance(string sPackage, string sPage) {
-    foreach (Assembly oAsm in AppDomain.CurrentDomain.GetAssemblies()) {
+    Assembly[] aoLoaded = AppDomain.CurrentDomain.GetAssemblies();
+    List<Assembly> oAsms = new List<Assembly>(aoLoaded);
+    foreach (Assembly oAsm in aoLoaded) {
+      foreach (AssemblyName oRef in oAsm.GetReferencedAssemblies()) {
+        try {
+          oAsms.Add(Assembly.Load(oRef));
+        } catch (Exception) {
+        }
+      }
+    }
+    foreach (Assembly oAsm in oAsms) {
       Type oType = oAsm.GetType(sPackage + "." + sPage);
       if (oType != null) {
         return Activator.CreateInstance(oType);
