@@ -27,7 +27,7 @@ public class QuotePage : OseStdPage {
   }
 }
 
-public class Printer : WatchCb {
+public class Printer : WatchCb, RqCb {
   private static readonly string[] PRI_asTypes = { "", "image", "update", "time-out", "flash on", "flash off" };
   public int PRO_iCalls;
 
@@ -36,6 +36,12 @@ public class Printer : WatchCb {
       Console.Out.WriteLine("watch " + oContext + ": " + PRI_asTypes[iType] + " " + (oNM == null ? "" : oNM.ToString()));
       PRO_iCalls++;
       Monitor.PulseAll(this);
+    }
+  }
+
+  public void notify(OMRequest oRq, OMNM oNM, object oContext) {
+    lock (this) {
+      Console.Out.WriteLine("request " + oContext + ": " + (oNM == null ? "time-out" : "answer " + oNM.ToString()));
     }
   }
 
@@ -116,6 +122,18 @@ public class Program {
       oFeed.sendMsg(oUpdate);
     }
     oPrinter.waitFor(5);
+
+    // a request that waits for resumption: nobody serves "news" when it is sent, and the client
+    // does not resume by itself; the feed serves it afterwards (resume it with a typed command)
+    AdminConsole.run(oVerse, "disable_auto_resumption MNM_OMNESTREAMENGINE_NAME 1 client");
+    OMNM oNews = new OMNM();
+    oNews.OMaddData(0, "news");
+    oNews.OMaddData(1, "IBM");
+    oClient.addRq(oNews, oPrinter, "news");
+    for (int c = 0; c < 100 && oClient.getSuspRqs().Count == 0; c++) {
+      Thread.Sleep(50);
+    }
+    oFeed.registerSrvc("news", "QuotePage", OmneStreamEngine.FORWARD_ALL);
 
     string sLine;
     while ((sLine = Console.In.ReadLine()) != null) {
