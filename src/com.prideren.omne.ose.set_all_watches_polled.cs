@@ -13,7 +13,7 @@ namespace com.prideren.omne.ose
             System.Collections.IList theWatchList = oEngine.getWatchList();
             for (int i = 0; i < theWatchList.Count; i++)
             {
-                ((WatchInfo)theWatchList[i]).setPolled();
+                if (!((WatchInfo)theWatchList[i]).isPolled()) oEngine.setPolled((WatchInfo)theWatchList[i]);
             }
         }
     }

@@ -41,9 +41,9 @@ public class Rec : WatchCb, RqCb, CmdCb, OMTimerCallback {
     }
   }
 
-  public OMNM last(int iType) {
+  public OMNM last(int iType, string sKey = null) {
     lock (this) {
-      return PRO_oCalls.FindLast(c => c.Key == iType).Value;
+      return PRO_oCalls.FindLast(c => c.Key == iType && (sKey == null || c.Value.OMgetDataString(1, 0) == sKey)).Value;
     }
   }
 }

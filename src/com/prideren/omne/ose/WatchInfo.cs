@@ -204,7 +204,7 @@ namespace com.prideren.omne.ose
                 {
                     throw OMErrors.OMcreate(6, this, "WatchInfo");
                 }
-                if (aiFlds[i] >= RqInfo.MNM_RSVD_MAX && aiFlds[i] <= RqInfo.MNM_RSVD_MAX)
+                if (aiFlds[i] >= RqInfo.MNM_RSVD_MIN && aiFlds[i] <= RqInfo.MNM_RSVD_MAX)
                 {
                     throw OMErrors.OMcreate(6, this, "WatchInfo");
                 }
@@ -771,7 +771,7 @@ namespace com.prideren.omne.ose
                 {
                     throw OMErrors.OMcreate(6, this, "expand");
                 }
-                if (iId >= RqInfo.MNM_RSVD_MAX && iId <= RqInfo.MNM_RSVD_MAX)
+                if (iId >= RqInfo.MNM_RSVD_MIN && iId <= RqInfo.MNM_RSVD_MAX)
                 {
                     throw OMErrors.OMcreate(6, this, "expand");
                 }
@@ -838,7 +838,7 @@ namespace com.prideren.omne.ose
                 {
                     throw OMErrors.OMcreate(6, this, "contract");
                 }
-                if (iId >= RqInfo.MNM_RSVD_MAX && iId <= RqInfo.MNM_RSVD_MAX)
+                if (iId >= RqInfo.MNM_RSVD_MIN && iId <= RqInfo.MNM_RSVD_MAX)
                 {
                     throw OMErrors.OMcreate(6, this, "contract");
                 }

@@ -133,6 +133,7 @@ public class ose_stream_callback : OmneChannelRqRpCB {
         System.Collections.IList oList = (System.Collections.IList) oFilterLists [i];
         for (int j=0, size2=oList.Count; j<size2; j++) {
           FilterInfo filter = (FilterInfo) oList [j];
+          filter.PRO_lMatches++;
           System.Collections.IList fl = filter.PRO_oWatchList;
           for (int k=0, size3=fl.Count; k<size3; k++) {
             WatchInfo watch = (WatchInfo) fl [k];

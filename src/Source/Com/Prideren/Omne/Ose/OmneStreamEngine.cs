@@ -1739,11 +1739,11 @@ public class OmneStreamEngine : OMPrimal {
   }
   
   public virtual void dumpFilterSubscriptions() {
-    PRO_oSubs.OMdump();
+    PRO_oFilterSubs.OMdump();
   }
 
   public virtual void dumpFilterSubscriptions(StringBuilder oBuf) {
-    PRO_oSubs.OMdump(oBuf);
+    PRO_oFilterSubs.OMdump(oBuf);
   }
 
   public virtual void dumpSubscriptions() {

@@ -147,6 +147,7 @@ namespace com.prideren.omne.ose
 		}
 
 		addMarked(oSe, oList);
+		clearMarked(oSe);
 	  }
 	  else
 	  {
@@ -197,6 +198,7 @@ namespace com.prideren.omne.ose
 		  {
 			oWatch = (WatchInfo)oWatchList[k];
 			oWatch.PRO_iFindMark--;
+			PRI_oMarkList.Add(oWatch);
 		  }
 		}
 	  }

@@ -21,7 +21,7 @@ namespace com.prideren.omne.ose
 
 		for (int i = 0; i < oList.Count; i++)
 		{
-		  ((WatchInfo)oList[i]).setAsync();
+		  if (((WatchInfo)oList[i]).isPolled()) oSe.setAsync((WatchInfo)oList[i]);
 		}
 
 	  }

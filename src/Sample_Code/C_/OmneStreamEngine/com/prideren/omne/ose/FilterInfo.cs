@@ -104,7 +104,6 @@ public class FilterInfo : OMPrimal
 			{
 				oWatch = (WatchInfo) PRO_oWatchList[0];
 				oWatch.detachFilter(this);
-				PRO_iAssocWatches--;
 			}
 		}
 	
