@@ -1923,10 +1923,10 @@ public class OmneStreamEngine : OMPrimal {
         for (int c = 0; c < PRO_oWatches.Count; c++) {
           oWatch = (WatchInfo)PRO_oWatches[c];
           if (oWatch.isActivated() && !oWatch.isTacit()) {     
-            if (oWatch.getType() == 2 || oWatch.getType() == 3) {
+            if ((oWatch.getType() == 2 || oWatch.getType() == 3) && Type != 1) {
               oFile.OMputMessage(oWatch.buildUpdatesRq());
             }
-            if (oWatch.getType() == 1 || oWatch.getType() == 3) {
+            if ((oWatch.getType() == 1 || oWatch.getType() == 3) && Type != 2) {
               oFile.OMputMessage(oWatch.PRO_oRequest.OMgetRqNM().OMwriteMsg());
             }
           }

@@ -68,7 +68,7 @@ namespace com.prideren.omne.ose
 		  oNm = new OMNM();
 		  sb = new StringBuilder();
 
-		  sb.Append("Watch #" + i + " (" + oInfo.GetHashCode() + ")" + "\n\n");
+		  sb.Append("Watch #" + (sIndex != "" ? ii : i) + " (" + oInfo.GetHashCode() + ")" + "\n\n");
 		  oInfo.dump(sb, bAll);
 
 		  appendText(oWriteMsg, oNm, sb.ToString());
