@@ -86,13 +86,14 @@ public class HostTests {
       oClient.setTimerFreq(sTimer, 20);
       Assert.True(oTicks.waitFor(Rec.TIMER, 3));
       oClient.stopTimer(sTimer);
-      int iTicks = oTicks.count(Rec.TIMER);
       oClient.cancelEvent(oClient.postEvent(oCancelled, 50, null));
-      oClient.postEvent(oEvent, 200, null);
-      string sAsync = oClient.postEvent(oEvent, 250, true, null);
+      oClient.postEvent(oEvent, 100, null);
+      Assert.True(oEvent.waitFor(Rec.TIMER, 1));
+      int iTicks = oTicks.count(Rec.TIMER);
+      string sAsync = oClient.postEvent(oEvent, 200, true, null);
       Assert.True(oEvent.waitFor(Rec.TIMER, 2));
       Assert.Equal(0, oCancelled.count(Rec.TIMER));
-      Assert.True(oTicks.count(Rec.TIMER) <= iTicks + 1);
+      Assert.Equal(iTicks, oTicks.count(Rec.TIMER));
       Assert.Equal(7, Assert.Throws<OMException>(() => oClient.cancelEvent(sAsync)).OMgetLastError());
       oClient.removeTimer(sTimer);
       Assert.Equal(7, Assert.Throws<OMException>(() => oClient.startTimer(sTimer)).OMgetLastError());
@@ -174,7 +175,6 @@ public class HostTests {
       oClient.addWatch(oClient.addRqInfo(new int[] { 1 }, "nobody"), new string[] { "X" }, 3, oNet.PRO_oRec, null, true, true);
       Assert.Contains("Update rq : my_subscribe\nUpdate cancel rq : my_unsubscribe", oNet.page("display_watch_info" + CLIENT));
       Assert.True(oNet.PRO_oRec.waitFor(OmneStreamEngine.TIMEOUT_CB, 1, null, 2000));
-      oClient.sendSelf(Net.rq("X").OMwriteMsg());
       OMNM oX = new OMNM();
       oX.OMaddData(1, "X");
       oClient.sendSelf(oX.OMwriteMsg());
