@@ -33,7 +33,7 @@ public class OMErrors {
   }
 
   private static string describe(int iCode, object oSource, string sMethod) {
-    string sType = oSource == null ? "?" : oSource.GetType().Name;
+    string sType = oSource is Type ? ((Type)oSource).Name : oSource.GetType().Name;
     return sType + "." + sMethod + ": error " + iCode;
   }
 }

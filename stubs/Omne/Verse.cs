@@ -31,9 +31,6 @@ public class OMNEVerse {
   private List<OMCallOut> PRI_oCallOuts = new List<OMCallOut>();
   protected internal Dictionary<string, OmneChannel> PRO_oChannels = new Dictionary<string, OmneChannel>();
 
-  public OMNEVerse(string sAdmin) : this(sAdmin, null, false, false) {
-  }
-
   protected internal OMNEVerse(string sAdmin, string sAdminSrvr, bool bOpenAdmin, bool bEncryptAdmin) {
     PRO_sAdmin = sAdmin;
     PRO_sAdminSrvr = sAdminSrvr;
@@ -108,10 +105,6 @@ public class OMNEVerse {
 
   public void OMsetCaller(object oCaller) {
     PRO_oCaller = oCaller;
-  }
-
-  public object OMgetCaller() {
-    return PRO_oCaller;
   }
 
   public void OMshutdown() {
@@ -194,12 +187,6 @@ public class OMEnc {
   public bool OMhasPageRef(string sRef) {
     lock (this) {
       return PRO_oRefs.ContainsKey(sRef);
-    }
-  }
-
-  public string OMgetHelp(string sRef) {
-    lock (this) {
-      return PRO_oRefs.ContainsKey(sRef) ? PRO_oRefs[sRef][1] : null;
     }
   }
 

@@ -57,6 +57,9 @@ public class WatchTests {
       oNet.PRO_oClient.removeWatch(oWatch);
       Assert.Equal(7, code(() => oNet.PRO_oClient.removeWatch(oWatch)));
       Assert.Equal(8, code(() => new OmneStreamEngine(oNet.PRO_oVerse, "client", oNet.PRO_sDevice)));
+      GC.Collect();
+      GC.WaitForPendingFinalizers();
+      Assert.Contains("Name : client", oNet.page("display_streamengine_info MNM_OMNESTREAMENGINE_NAME 1 client"));
     }
   }
 

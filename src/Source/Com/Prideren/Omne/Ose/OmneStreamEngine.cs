@@ -2143,6 +2143,7 @@ public class OmneStreamEngine : OMPrimal {
       string sStreamEngineObj = PRO_sName + ":OmneStreamEngine";
 
       if (PRO_oVerse.OMfetchObject(sStreamEngineObj) != null) {
+        setStopped(true); // the name is another engine's: leave its objects to it
         throw OMErrors.OMcreate(8, this, "initOmneStreamEngine");
       }
 
