@@ -36,6 +36,9 @@ public class ControlTests {
       oNet.publish("MSFT", "3");
       Assert.True(oNet.PRO_oRec.waitFor(2, 1, "MSFT"));
       Assert.Equal(8, Assert.Throws<OMException>(() => oNet.PRO_oClient.activateWatch(oLater)).OMgetLastError());
+      oNet.PRO_oClient.addWatch(oNet.PRO_oQuotes, new string[] { "AAA" }, 1, oNet.PRO_oRec, null, false, 1, true, 4000, true, false, false);
+      oNet.page("activate_all_watches" + CLIENT);
+      Assert.True(oNet.PRO_oRec.waitFor(1, 1, "AAA"));
     }
   }
 

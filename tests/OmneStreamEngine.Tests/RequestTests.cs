@@ -28,11 +28,14 @@ public class RequestTests {
       Assert.True(oNet.PRO_oRec.waitFor(Rec.RQ_TIMEOUT, 1));
       Assert.Equal(2, oNet.PRO_oRec.count(Rec.RQ));
 
+      oClient.addRq(quote("Y", "nobody"), oNet.PRO_oRec, 60000, null);
+      Assert.Contains("OMRequest", oNet.page("display_callout_info MNM_OMNESTREAMENGINE_NAME 1 client"));
       Assert.True(oClient.containsRq(oRq));
       oClient.removeRq(oRq);
       Assert.False(oClient.containsRq(oRq));
       oClient.removeAllRqs();
       Assert.Empty(oClient.getRqList());
+      Assert.StartsWith("CallOut entries : 0", oNet.page("display_callout_info MNM_OMNESTREAMENGINE_NAME 1 client"));
 
       OmneStreamEngine oIdle = oNet.engine("client2");
       Assert.Equal(11, Assert.Throws<OMException>(() => oIdle.addRq(quote("IBM"), oNet.PRO_oRec, null)).OMgetLastError());
