@@ -96,6 +96,7 @@ public class OmneChannel {
   private LinkedList<Work> PRI_oQueue = new LinkedList<Work>();
   private Dictionary<string, Tmr> PRI_oTimers = new Dictionary<string, Tmr>();
   private Dictionary<string, Timer> PRI_oEvents = new Dictionary<string, Timer>();
+  private OmneChannelRqRpCB PRI_oServiceCb;
 
   protected internal OmneChannel(string sName, string sDevice, OMNEVerse oVerse, object oContext, bool bQueued) {
     PRO_sName = sName;
@@ -351,8 +352,10 @@ public class OmneChannel {
   }
 
   private void process(OMNM oNm) {
-    OmneChannelRqRpCB oCb = PRO_sServiceCB == null ? null
-      : (OmneChannelRqRpCB)PRO_oVerse.OMgetCallbackEnc("callbacks_encyclopaedia").OMlookUp(PRO_sServiceCB);
+    if (PRI_oServiceCb == null && PRO_sServiceCB != null) {
+      PRI_oServiceCb = (OmneChannelRqRpCB)PRO_oVerse.OMgetCallbackEnc("callbacks_encyclopaedia").OMlookUp(PRO_sServiceCB);
+    }
+    OmneChannelRqRpCB oCb = PRI_oServiceCb;
     if (oNm.OMgetFieldCount(32767) > 0) {
       if (oCb != null) {
         oCb.OMhandleResponse(PRO_sDevice, oNm.OMgetDataString(32761, 0), oNm, PRO_oContext);
