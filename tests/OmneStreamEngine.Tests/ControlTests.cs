@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.Reflection;
 using com.prideren.omne.om;
 using com.prideren.omne.ose;
 using Xunit;
@@ -29,6 +31,13 @@ public class ControlTests {
       Assert.False(oIbm.isEnabled() || oLater.isEnabled());
       oNet.page("enable_all_watches" + CLIENT);
       Assert.True(oIbm.isEnabled() && oLater.isEnabled());
+      oNet.PRO_oClient.disableWatch(oLater);
+      oNet.PRO_oClient.enableAllWatches();
+      Assert.True(oLater.isEnabled());
+      oNet.PRO_oClient.disableWatch(oIbm);
+      oNet.PRO_oClient.disableAllWatches();
+      Assert.False(oLater.isEnabled());
+      oNet.PRO_oClient.enableAllWatches();
 
       Assert.Equal(0, oNet.PRO_oRec.count(1, "MSFT"));
       oNet.page("activate_watch" + CLIENT + " MNM_INDEX_FIELD 1 1");
@@ -144,7 +153,11 @@ public class ControlTests {
       Assert.Equal(1, oPerKey.messages(new string[] { "MSFT" }));
       Assert.Equal(2, oIbm.messages());
       Assert.True(oIbm.bytes() > 0 && oPerKey.bytes(new string[] { "IBM" }) == oIbm.bytes());
+      typeof(ElseCounter).GetField("PRO_oStartTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(oIbm, DateTime.Now.AddSeconds(-125));
+      typeof(ElseCounter).GetField("PRO_oResetTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(oIbm, DateTime.Now.AddSeconds(-65));
       string sShown = oNet.page("display_else_counters" + CLIENT);
+      Assert.Contains("(125.", sShown);
+      Assert.Contains("(65.", sShown);
       Assert.Contains("1=IBM", sShown);
       Assert.Contains("Messages :            2", sShown);
 

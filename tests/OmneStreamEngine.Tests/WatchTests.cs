@@ -57,9 +57,12 @@ public class WatchTests {
       oNet.PRO_oClient.removeWatch(oWatch);
       Assert.Equal(7, code(() => oNet.PRO_oClient.removeWatch(oWatch)));
       Assert.Equal(8, code(() => new OmneStreamEngine(oNet.PRO_oVerse, "client", oNet.PRO_sDevice)));
+      new Action(() => new OmneStreamEngine(oNet.PRO_oVerse, "again", oNet.PRO_sDevice).clean())();
+      oNet.engine("again");
       GC.Collect();
       GC.WaitForPendingFinalizers();
       Assert.Contains("Name : client", oNet.page("display_streamengine_info MNM_OMNESTREAMENGINE_NAME 1 client"));
+      Assert.Contains("Name : again", oNet.page("display_streamengine_info MNM_OMNESTREAMENGINE_NAME 1 again"));
     }
   }
 
@@ -209,6 +212,8 @@ public class WatchTests {
       oNet.publish("BBB", "1");
       Assert.True(oFields.waitFor(2, 1, "BBB"));
       oNet.PRO_oClient.contractWatch(oSub, new int[] { 1 }, new string[] { "AAA" });
+      Assert.Equal(7, code(() => oNet.PRO_oClient.contractWatch(oSub, new int[] { 1, 2 }, new string[] { "BBB", "1" })));
+      Assert.Equal(7, code(() => oNet.PRO_oClient.contractWatch(oSub, new int[0], new string[0])));
       oNet.publish("AAA", "2");
       oNet.publish("BBB", "3");
       Assert.True(oFields.waitFor(2, 2, "BBB"));

@@ -683,8 +683,8 @@ namespace com.prideren.omne.ose
             for (int i = 0; i < PRO_oFldsList.Count; i++)
             {
                 aoDex = (OMField[])PRO_oFldsList[i];
-                bSame = true;
-                for (int j = 0; j < aoDex.Length; j++)
+                bSame = aoFld.Length == aoDex.Length;
+                for (int j = 0; bSame && j < aoDex.Length; j++)
                 {
                     if (aoFld[j].OMgetFieldId() != aoDex[j].OMgetFieldId())
                     {

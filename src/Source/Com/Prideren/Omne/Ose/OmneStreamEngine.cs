@@ -697,6 +697,7 @@ public class OmneStreamEngine : OMPrimal {
   }
 
   public virtual void unregisterHotSpare() {
+    lock(this) {
     if (PRO_sHotSpareGrp == null) {
       throw OMErrors.OMcreate(8, this, "unregisterHotSpare");
     }
@@ -710,6 +711,7 @@ public class OmneStreamEngine : OMPrimal {
       }
     }
     PRO_sHotSpareGrp = null;
+    }
   }
 
   public string getHotSpareGroup() {
@@ -1050,6 +1052,7 @@ public class OmneStreamEngine : OMPrimal {
                              int[] aiFlds,
                              string[] asData
   ) {
+    lock(this) {
     if (oWatch == null || aiFlds == null || asData == null) {
       throw OMErrors.OMcreate(11, 
         this, "contractWatch");
@@ -1092,6 +1095,7 @@ public class OmneStreamEngine : OMPrimal {
           }
         }
       }
+    }
     }
   }
 
@@ -1378,7 +1382,9 @@ public class OmneStreamEngine : OMPrimal {
  
     lock(this) {
       for (c = 0, l = PRO_oWatches.Count; c < l; c++) {
-        enableWatch((WatchInfo)PRO_oWatches[c]);
+        if (!((WatchInfo)PRO_oWatches[c]).isEnabled()) {
+          enableWatch((WatchInfo)PRO_oWatches[c]);
+        }
       }
     }
   }
@@ -1388,7 +1394,9 @@ public class OmneStreamEngine : OMPrimal {
 
     lock(this) {
       for (c = 0, l = PRO_oWatches.Count; c < l; c++) {
-        disableWatch((WatchInfo)PRO_oWatches[c]);
+        if (((WatchInfo)PRO_oWatches[c]).isEnabled()) {
+          disableWatch((WatchInfo)PRO_oWatches[c]);
+        }
       }
     }
   }
@@ -1984,7 +1992,9 @@ public class OmneStreamEngine : OMPrimal {
   /////////////////////////////////////////////
 
   ~OmneStreamEngine() {
-    Finalizer();
+    if (!cleaned()) {
+      Finalizer();
+    }
   }
 
   protected internal OMNM buildRegRq(RegInfo oRegInfo) {
@@ -2329,6 +2339,9 @@ public class OmneStreamEngine : OMPrimal {
           }
         } catch (OMException e) {
           if (e.OMgetLastError() != 11) {
+            if (bPolled) {
+              setAsync(oWatch);
+            }
             PRO_oWatches.Remove(oWatch);
             if (oWatch.getType() == 2 || oWatch.getType() == 3) {
               oSubscribers.RemoveAt(oSubscribers.Count - 1); // remove last (i.e. this watch)

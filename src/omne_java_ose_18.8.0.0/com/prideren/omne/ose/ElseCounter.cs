@@ -186,7 +186,7 @@ namespace com.prideren.omne.ose
 		mm = PRO_oStartTime.Millisecond;
 		oDump.Append(" Started : " + tt + ".");
 		oDump.Append("" + mm.ToString("000"));
-		oDump.Append(" (" + totalTime.Seconds + ".");
+		oDump.Append(" (" + (long)totalTime.TotalSeconds + ".");
 		oDump.Append(totalTime.Milliseconds.ToString("000"));
 		oDump.Append(" seconds ago)\n");
 
@@ -194,7 +194,7 @@ namespace com.prideren.omne.ose
 		mm = PRO_oResetTime.Millisecond;
 		oDump.Append("   Reset : " + tt + ".");
 		oDump.Append("" + mm.ToString("000"));
-		oDump.Append(" (" + resetTime.Seconds + ".");
+		oDump.Append(" (" + (long)resetTime.TotalSeconds + ".");
 		oDump.Append(resetTime.Milliseconds.ToString("000"));
 		oDump.Append(" seconds ago)\n");
 		oDump.Append("\n");

@@ -144,6 +144,7 @@ namespace com.prideren.omne.ose
 		catch (System.Exception)
 		{
 		  clearMarked(oSe);
+		  throw;
 		}
 
 		addMarked(oSe, oList);

@@ -47,9 +47,13 @@ namespace com.prideren.omne.ose
 		sIndex = getOptParam(oReadNM, OmneStreamEngineCmd.OM_DICT_INDEX_FIELD);
 		if (sIndex != "")
 		{
-		  ii = System.Convert.ToInt32(sIndex);
+		  ii = getParamInt(oReadNM, OmneStreamEngineCmd.OM_DICT_INDEX_FIELD);
 
 		  oList = oSe.getWatchList();
+		  if (ii < 0 || ii >= oList.Count)
+		  {
+			throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "display_watch_info");
+		  }
 		  oInfo = (WatchInfo)oList[ii];
 
 		  oShowList = new System.Collections.ArrayList();

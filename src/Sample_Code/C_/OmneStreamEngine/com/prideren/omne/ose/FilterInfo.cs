@@ -77,9 +77,9 @@ public class FilterInfo : OMPrimal
 				l = new System.Collections.ArrayList();
 				PRO_oFilterSubs.OMadd(oFlds, l);
 			}
-		}
 		
-		l.Add(this);
+			l.Add(this);
+		}
 		PRO_oKeysList.Add(oFlds);
 	}
 	
