@@ -182,7 +182,7 @@ namespace com.prideren.omne.ose
 		TimeSpan resetTime = oNow.Subtract(PRO_oResetTime);
 
 		oDump.Append("     Key : " + sKey + "\n");
-		tt = (PRO_oStartTime.Ticks - 621355968000000000L) / 10000000;
+		tt = (PRO_oStartTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
 		mm = PRO_oStartTime.Millisecond;
 		oDump.Append(" Started : " + tt + ".");
 		oDump.Append("" + mm.ToString("000"));
@@ -190,7 +190,7 @@ namespace com.prideren.omne.ose
 		oDump.Append(totalTime.Milliseconds.ToString("000"));
 		oDump.Append(" seconds ago)\n");
 
-		tt = (PRO_oResetTime.Ticks - 621355968000000000L) / 10000000;
+		tt = (PRO_oResetTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
 		mm = PRO_oResetTime.Millisecond;
 		oDump.Append("   Reset : " + tt + ".");
 		oDump.Append("" + mm.ToString("000"));

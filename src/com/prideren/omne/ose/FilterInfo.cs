@@ -43,7 +43,7 @@ public class FilterInfo : OMPrimal
 		
 		if (aiFlds.Length != asData.Length)
 		{
-			throw OMErrors.OMcreate(6, this, "add");
+			throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "add");
 		}
 		
 		OMField[] oFlds = new OMField[aiFlds.Length];

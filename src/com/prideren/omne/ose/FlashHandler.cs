@@ -29,9 +29,9 @@ public class FlashHandler : Observer
 		Flasher oFlasher = (Flasher) oRq;
 			WatchInfo oWatch = (WatchInfo) oArg;
 			
-			long lNow = (System.DateTime.Now.Ticks - 621355968000000000L) / 10000;
+			long lNow = (System.DateTime.Now.Ticks - System.DateTime.UnixEpoch.Ticks) / System.TimeSpan.TicksPerMillisecond;
 			
-			if (lNow - oWatch.PRO_lLastMsg > oWatch.PRO_lFlashInterval - (long) 10)
+			if (lNow - oWatch.PRO_lLastMsg > oWatch.PRO_lFlashInterval - 10)
 			{
 				oWatch.notifyFlashOff();
 				return ;

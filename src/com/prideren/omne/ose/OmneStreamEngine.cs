@@ -65,7 +65,7 @@ public class OmneStreamEngine : OMPrimal {
   protected internal CmdCb PRO_oCmdCb;
   protected internal string PRO_sHotSpareGrp;
   protected internal string PRO_sPollTimer;
-  protected internal long PRO_lPollFreq = 100;
+  protected internal long PRO_lPollFreq = COMPACTION_FREQ;
   protected internal OMTimerCallback PRO_oCompactCB;
   protected internal int PRO_iPolledWatchCount;
   protected internal object PRO_oStateLock = new object();
@@ -583,7 +583,7 @@ public class OmneStreamEngine : OMPrimal {
       sSrvc,
       sSrvc,
       OmneStreamEngine.DEFAULT_HELP,
-      1);
+      FORWARD_ALL);
 
   }
 
@@ -620,7 +620,7 @@ public class OmneStreamEngine : OMPrimal {
       try {
         oRegInfo = new RegInfo(sSrvc, sPage, iRule);
       } catch (OMException e) {
-        throw OMErrors.OMappend(e, 6, this, "registerSrvc");
+        throw OMErrors.OMappend(e, OMErrors.OM_PROTOCOL, this, "registerSrvc");
       }
 
       try {
@@ -651,7 +651,7 @@ public class OmneStreamEngine : OMPrimal {
     RegInfo oRegInfo;
     lock(this) {
       if (sSrvc == null) {
-        throw OMErrors.OMcreate(6, this, "unregisterSrvc");
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "unregisterSrvc");
       }
 
       oRegInfo = (RegInfo)PRO_oRegistrations[sSrvc];
@@ -774,7 +774,7 @@ public class OmneStreamEngine : OMPrimal {
 
     lock(this) {
       if (bFlash && lFlashInterval <= 0) {
-        throw OMErrors.OMcreate(6, 
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
                                 this, "addWatch");
       }
       oWatch = new WatchInfo(this, aiFlds, asData,
@@ -845,9 +845,9 @@ public class OmneStreamEngine : OMPrimal {
         throw OMErrors.OMcreate(7, 
           this, "expandWatch");
       }
-      if (oWatch.getType() != 1) 
-        if (oWatch.getType() != 3) {
-          throw OMErrors.OMcreate(6, 
+      if (oWatch.getType() != WatchInfo.WATCH_IMAGE) 
+        if (oWatch.getType() != WatchInfo.WATCH_IMAGE_AND_UPDATES) {
+          throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
             this, "expandWatch");
         }
 
@@ -865,14 +865,14 @@ public class OmneStreamEngine : OMPrimal {
       aiKeys = oRqInfo.getKeys();
       aoKeys = new OMField[aiKeys.Length];
       if (aiKeys.Length != asKeyData.Length) {
-        throw OMErrors.OMcreate(6, 
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
           this, "expandWatch");
       }
       for (int c = 0; c < aiKeys.Length; c++) {
         if (asKeyData[c] != null) {
           aoKeys[c] = new OMField(aiKeys[c],asKeyData[c]);
         } else {
-          throw OMErrors.OMcreate(6, 
+          throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
             this, "expandWatch");
         }
       }
@@ -900,8 +900,8 @@ public class OmneStreamEngine : OMPrimal {
             PRO_oChannel.sendMsg(oUnderlyingRq.OMcreateRqNM(aoKeys));
             if (oSubs.Count == 1) {
               // first watch to token so send updates
-              if (oWatch.getType() == 2 
-                || oWatch.getType() == 3) {
+              if (oWatch.getType() == WatchInfo.WATCH_UPDATES 
+                || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
                 PRO_oChannel.sendRawMsg(oWatch.buildExpandedUpdateRq(aoKeys));  
               }
             }
@@ -930,16 +930,16 @@ public class OmneStreamEngine : OMPrimal {
           this, "expandWatch");
       }
       if (aiFlds.Length != asData.Length) {
-        throw OMErrors.OMcreate(6, 
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
           this, "expandWatch");
       }
       if (! containsWatch(oWatch)) {
         throw OMErrors.OMcreate(7, 
           this, "expandWatch");
       }
-      if (oWatch.getType() != 2 
-                 && oWatch.getType() != 3) {
-        throw OMErrors.OMcreate(6, 
+      if (oWatch.getType() != WatchInfo.WATCH_UPDATES 
+                 && oWatch.getType() != WatchInfo.WATCH_IMAGE_AND_UPDATES) {
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
           this, "expandWatch");
       }
 
@@ -998,9 +998,9 @@ public class OmneStreamEngine : OMPrimal {
         throw OMErrors.OMcreate(7, 
           this, "contractWatch");
       }
-      if (oWatch.getType() != 1) 
-        if (oWatch.getType() != 3) {
-          throw OMErrors.OMcreate(6, 
+      if (oWatch.getType() != WatchInfo.WATCH_IMAGE) 
+        if (oWatch.getType() != WatchInfo.WATCH_IMAGE_AND_UPDATES) {
+          throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
             this, "contractWatch");
         }
 
@@ -1009,14 +1009,14 @@ public class OmneStreamEngine : OMPrimal {
       aiKeys = oRqInfo.getKeys();
       aoKeys = new OMField[aiKeys.Length];
       if (aiKeys.Length != asKeyData.Length) {
-        throw OMErrors.OMcreate(6, 
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
           this, "contractWatch");
       }
       for (int c = 0; c < aiKeys.Length; c++) {
         if (asKeyData[c] != null) {
           aoKeys[c] = new OMField(aiKeys[c],asKeyData[c]);
         } else {
-          throw OMErrors.OMcreate(6, 
+          throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
             this, "contractWatch");
         }
       }
@@ -1058,7 +1058,7 @@ public class OmneStreamEngine : OMPrimal {
         this, "contractWatch");
     }
     if (aiFlds.Length != asData.Length) {
-      throw OMErrors.OMcreate(6, 
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
         this, "contractWatch");
     }
     if (! containsWatch(oWatch)) {
@@ -1101,9 +1101,9 @@ public class OmneStreamEngine : OMPrimal {
 
   public WatchFinder getWatchFinder(RqInfo oRqInfo, int iType) 
   {
-    if (iType != 1 && iType != 2 
-                  && iType != 3) {
-      throw OMErrors.OMcreate(6, this, "getWatchFinder");
+    if (iType != WatchInfo.WATCH_IMAGE && iType != WatchInfo.WATCH_UPDATES 
+                  && iType != WatchInfo.WATCH_IMAGE_AND_UPDATES) {
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "getWatchFinder");
     } else if (oRqInfo != null && !PRO_oRqKeys.Contains(oRqInfo)) {
       throw OMErrors.OMcreate(11,
           this, "getWatchFinder");
@@ -1115,9 +1115,9 @@ public class OmneStreamEngine : OMPrimal {
   public WatchFinder getWatchFinder(int iType, string sRq, int[] aiKeys) {
     RqInfo oRqInfo = null;
     
-    if (iType != 1 && iType != 2 
-                  && iType != 3) {
-      throw OMErrors.OMcreate(6, this, "getWatchFinder");
+    if (iType != WatchInfo.WATCH_IMAGE && iType != WatchInfo.WATCH_UPDATES 
+                  && iType != WatchInfo.WATCH_IMAGE_AND_UPDATES) {
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "getWatchFinder");
     } else {
       bool bFound = false;
       for (int c = 0; c < PRO_oRqKeys.Count; c++) {
@@ -1224,7 +1224,7 @@ public class OmneStreamEngine : OMPrimal {
       oWatch.PRO_bEnabled = false;
       oWatch.PRO_bNotifyFlash = false;
       if (oWatch.isActivated() && !oWatch.isTacit() && getConnectionStatus() == 1) { 
-        if (oWatch.getType() == 2 || oWatch.getType() == 3) {
+        if (oWatch.getType() == WatchInfo.WATCH_UPDATES || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
           try {
             requestMsg = oWatch.buildCancelUpdatesRq(PRO_oSubs);
             if (requestMsg.OMgetMsgLen() > 0) {
@@ -1285,10 +1285,10 @@ public class OmneStreamEngine : OMPrimal {
           PRO_oCallOut.OMinsert(oRq, oWatch, false, lRqTimeout);
         }
         try {
-          if (oWatch.getType() == 2 || oWatch.getType() == 3) {
+          if (oWatch.getType() == WatchInfo.WATCH_UPDATES || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
             PRO_oChannel.sendRawMsg(oWatch.buildUpdatesRq());
           }
-          if (oWatch.getType() == 1 || oWatch.getType() == 3) {
+          if (oWatch.getType() == WatchInfo.WATCH_IMAGE || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
             PRO_oChannel.sendMsg(oWatch.PRO_oRequest.OMgetRqNM());
           }
         } catch (OMException e) {
@@ -1448,7 +1448,7 @@ public class OmneStreamEngine : OMPrimal {
           this, "refreshImage");
       }
       if (oWatch.isTacit()) {
-        throw OMErrors.OMcreate(6,
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL,
           this, "refreshImage");
       }
       if (! PRO_oWatches.Contains(oWatch)) {
@@ -1463,8 +1463,8 @@ public class OmneStreamEngine : OMPrimal {
         throw OMErrors.OMcreate(11, 
           this, "refreshImage");
       }
-      if (oWatch.getType() != 1 && oWatch.getType() != 3) {
-        throw OMErrors.OMcreate(6, 
+      if (oWatch.getType() != WatchInfo.WATCH_IMAGE && oWatch.getType() != WatchInfo.WATCH_IMAGE_AND_UPDATES) {
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
           this, "refreshImage");
       }
       oWatch.PRO_oFlasher.deleteObserver(PRO_oFlashHandler);
@@ -1800,7 +1800,7 @@ public class OmneStreamEngine : OMPrimal {
 
   public virtual void setTimeOut(long lTimeOut) {
     if (lTimeOut <= 0) {
-      throw OMErrors.OMcreate(6,
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL,
         this, "setTimeOut");
     }
     PRO_lTimeOut = lTimeOut;
@@ -1808,7 +1808,7 @@ public class OmneStreamEngine : OMPrimal {
 
   public virtual void setFlashInterval(long lFlashInterval) {
     if (lFlashInterval <= 0) {
-      throw OMErrors.OMcreate(6,
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL,
         this, "setFlashInterval");
     }
     PRO_lFlashInterval = lFlashInterval;
@@ -1921,7 +1921,7 @@ public class OmneStreamEngine : OMPrimal {
     }
   }
 
-  public void saveWatches(string sFile, int Type) {
+  public void saveWatches(string sFile, int iType) {
     WatchInfo oWatch;
     OMFileStream oFile = null;
     
@@ -1931,10 +1931,10 @@ public class OmneStreamEngine : OMPrimal {
         for (int c = 0; c < PRO_oWatches.Count; c++) {
           oWatch = (WatchInfo)PRO_oWatches[c];
           if (oWatch.isActivated() && !oWatch.isTacit()) {     
-            if ((oWatch.getType() == 2 || oWatch.getType() == 3) && Type != 1) {
+            if ((oWatch.getType() == WatchInfo.WATCH_UPDATES || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) && iType != WatchInfo.WATCH_IMAGE) {
               oFile.OMputMessage(oWatch.buildUpdatesRq());
             }
-            if ((oWatch.getType() == 1 || oWatch.getType() == 3) && Type != 2) {
+            if ((oWatch.getType() == WatchInfo.WATCH_IMAGE || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) && iType != WatchInfo.WATCH_UPDATES) {
               oFile.OMputMessage(oWatch.PRO_oRequest.OMgetRqNM().OMwriteMsg());
             }
           }
@@ -1953,7 +1953,7 @@ public class OmneStreamEngine : OMPrimal {
 
   public void setPollFreq(long lFreq) {
     if (lFreq <= 0) {
-      throw OMErrors.OMcreate(6, this, "setPollFreq");
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setPollFreq");
     }
     PRO_lPollFreq = lFreq;
     setTimerFreq(PRO_sPollTimer, lFreq);
@@ -2091,7 +2091,7 @@ public class OmneStreamEngine : OMPrimal {
     }
 
     if (oVerse != null && sAdmin != null && sAdmin.Length > 0) {
-      throw OMErrors.OMcreate(6, 
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
         this, "initOmneStreamEngine");
     }
 
@@ -2110,12 +2110,12 @@ public class OmneStreamEngine : OMPrimal {
         break;
       case 1:
         if (lMemThreshold <= 0) {
-          throw OMErrors.OMcreate(6, 
+          throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
             this, "initOmneStreamEngine");
         }
       break;
       default:
-        throw OMErrors.OMcreate(6, 
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
           this, "initOmneStreamEngine");
     }
 
@@ -2276,20 +2276,20 @@ public class OmneStreamEngine : OMPrimal {
     lock(this) {
 
       if (bFlash && lFlashInterval <= 0) {
-        throw OMErrors.OMcreate(6, 
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
                                 this, "addWatch");
       }
   
   
       if (bTimeOut && lTimeOut <= 0) {
-        throw OMErrors.OMcreate(6, 
+        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
                                 this, "addWatch");
       }
 
       oWatch = new WatchInfo(this, oRqInfo, asKeysIn, iType, oNotify,
                   PRO_sUpdateRq, PRO_sUpdateCancelRq, oContext,
                   bTimeOut, bFlash, lFlashInterval, bEnabled, bActivated);
-      if (oWatch.getType() == 2 || oWatch.getType() == 3) {
+      if (oWatch.getType() == WatchInfo.WATCH_UPDATES || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
         aoKeys = (OMField[])oWatch.PRO_oKeysList[0];
         if ((oSubscribers = (IList)PRO_oSubs.OMfind(aoKeys)) == null) {
           oSubscribers = new ArrayList();
@@ -2297,7 +2297,7 @@ public class OmneStreamEngine : OMPrimal {
         }
         oSubscribers.Add(oWatch);  
       }
-      if (oWatch.getType() == 1 || oWatch.getType() == 3) {
+      if (oWatch.getType() == WatchInfo.WATCH_IMAGE || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
         oRqObj = new OMRequest(oWatch.buildImageRq(oRqInfo, asKeysIn), 
                        true,
                        true,
@@ -2328,13 +2328,13 @@ public class OmneStreamEngine : OMPrimal {
       }
       if (bActivated && getConnectionStatus() == 1) {
         try {
-          if (oWatch.getType() == 2 || oWatch.getType() == 3) {
+          if (oWatch.getType() == WatchInfo.WATCH_UPDATES || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
             if (oSubscribers.Count == 1) {
               // 1st watch 4 token so send updates rq
               PRO_oChannel.sendRawMsg(oWatch.buildUpdatesRq());
             }
           }
-          if (oWatch.getType() == 1 || oWatch.getType() == 3) {
+          if (oWatch.getType() == WatchInfo.WATCH_IMAGE || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
             PRO_oChannel.sendMsg(oRqObj.OMgetRqNM());
           }
         } catch (OMException e) {
@@ -2343,13 +2343,13 @@ public class OmneStreamEngine : OMPrimal {
               setAsync(oWatch);
             }
             PRO_oWatches.Remove(oWatch);
-            if (oWatch.getType() == 2 || oWatch.getType() == 3) {
+            if (oWatch.getType() == WatchInfo.WATCH_UPDATES || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
               oSubscribers.RemoveAt(oSubscribers.Count - 1); // remove last (i.e. this watch)
               if (oSubscribers.Count == 0) { // no watches left
                 PRO_oSubs.OMremove(aoKeys);
               }
             }
-            if (oWatch.getType() == 1 || oWatch.getType() == 3) {
+            if (oWatch.getType() == WatchInfo.WATCH_IMAGE || oWatch.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES) {
               PRO_oWatchRqs.Remove(oRqObj.OMgetId());
               if (bActivated && oWatch.PRO_bTimeOut) {
                 PRO_oCallOut.OMdelete(oRqObj);
@@ -2381,7 +2381,7 @@ public class OmneStreamEngine : OMPrimal {
         this, "configureRq");
     }
     if (lTimeOut < 0) {
-      throw OMErrors.OMcreate(6, 
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, 
         this, "configureRq");
     }
     if (getConnectionStatus() != 1) {

@@ -36,7 +36,7 @@ namespace com.prideren.omne.ose
             }
             catch (System.InvalidCastException)
             {
-                throw OMErrors.OMcreate(6, this, "getCachedObj");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "getCachedObj");
             }
             oOsePage.setChannel(this.PRO_oChannel);
             oOsePage.setEngine(this.PRO_oEngine);
@@ -53,7 +53,7 @@ namespace com.prideren.omne.ose
             }
             catch (System.InvalidCastException)
             {
-                throw OMErrors.OMcreate(6, this, "createInstance");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "createInstance");
             }
             oOsePage.setChannel(this.PRO_oChannel);
             oOsePage.setEngine(this.PRO_oEngine);

@@ -14,9 +14,9 @@ public class RegInfo
     private int PRI_iRule;
     public RegInfo(String sSrvc, String sPage, int iRule)
     {
-        if (sSrvc == null || sPage == null || (iRule != 1 && iRule != 2 && iRule != 3))
+        if (sSrvc == null || sPage == null || (iRule != OmneStreamEngine.FORWARD_ALL && iRule != OmneStreamEngine.FORWARD_ROUND_ROBIN && iRule != OmneStreamEngine.FORWARD_ALL_AND_CASCADE))
         {
-            throw OMErrors.OMcreate(6, this, "RegInfo");
+            throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "RegInfo");
         }
         PRI_sSrvc = sSrvc;
         PRI_sPage = sPage;

@@ -40,26 +40,26 @@ public class RqInfo : OMPrimal
         {
             if (aiKeys[i] < 0 || aiKeys[i] > MAX_FIELDS)
             {
-                throw OMErrors.OMcreate(6, this, "RqInfo");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "RqInfo");
             }
 
             if (aiKeys[i] >= MNM_RSVD_MIN && aiKeys[i] <= MNM_RSVD_MAX)
             {
-                throw OMErrors.OMcreate(6, this, "RqInfo");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "RqInfo");
             }
 
             for (int j = 0; j < PRO_aiRsvd.Length; j++)
             {
                 if (aiKeys[i] == PRO_aiRsvd[j])
                 {
-                    throw OMErrors.OMcreate(6, this, "RqInfo");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "RqInfo");
                 }
             }
         }
 
         if (sRqName.Length == 0)
         {
-            throw OMErrors.OMcreate(6, this, "RqInfo");
+            throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "RqInfo");
         }
 
         /* 
@@ -109,26 +109,26 @@ public class RqInfo : OMPrimal
 
         if (aiSelFlds.Length != asSelData.Length)
         {
-            throw OMErrors.OMcreate(6, this, "setSelectors");
+            throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setSelectors");
         }
 
         for (int i = 0; i < aiSelFlds.Length; i++)
         {
             if (aiSelFlds[i] < 0 || aiSelFlds[i] > MAX_FIELDS)
             {
-                throw OMErrors.OMcreate(6, this, "setSelectors");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setSelectors");
             }
 
             if (aiSelFlds[i] >= MNM_RSVD_MIN && aiSelFlds[i] <= MNM_RSVD_MAX)
             {
-                throw OMErrors.OMcreate(6, this, "setSelectors");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setSelectors");
             }
 
             for (int j = 0; j < PRO_aiRsvd.Length; j++)
             {
                 if (aiSelFlds[i] == PRO_aiRsvd[j])
                 {
-                    throw OMErrors.OMcreate(6, this, "setSelectors");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setSelectors");
                 }
             }
         }
@@ -223,26 +223,26 @@ public class RqInfo : OMPrimal
 		
 		if (aiIntFlds.Length != asIntData.Length)
 		{
-			throw OMErrors.OMcreate(6, this, "setInterestFields");
+			throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setInterestFields");
 		}
 		
 		for (int i = 0; i < aiIntFlds.Length; i++)
 		{
 			if (aiIntFlds[i] < 0 || aiIntFlds[i] > MAX_FIELDS)
 			{
-				throw OMErrors.OMcreate(6, this, "setInterestFields");
+				throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setInterestFields");
 			}
 			
 			if (aiIntFlds[i] >= MNM_RSVD_MIN && aiIntFlds[i] <= MNM_RSVD_MAX)
 			{
-				throw OMErrors.OMcreate(6, this, "setInterestFields");
+				throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setInterestFields");
 			}
 			
 			for (int j = 0; j < PRO_aiRsvd.Length; j++)
 			{
 				if (aiIntFlds[i] == PRO_aiRsvd[j])
 				{
-					throw OMErrors.OMcreate(6, this, "setInterestFields");
+					throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setInterestFields");
 				}
 			}
 		}

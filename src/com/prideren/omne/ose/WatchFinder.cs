@@ -22,15 +22,15 @@ namespace com.prideren.omne.ose
 
 		oDump.Append("  <WatchFinder> (" + GetHashCode() + ")" + "\n\n");
 
-		if (PRI_iType == 1)
+		if (PRI_iType == WatchInfo.WATCH_IMAGE)
 		{
 		  oDump.Append("Type : image" + "\n");
 		}
-		else if (PRI_iType == 2)
+		else if (PRI_iType == WatchInfo.WATCH_UPDATES)
 		{
 		  oDump.Append("Type : updates" + "\n");
 		}
-		else if (PRI_iType == 3)
+		else if (PRI_iType == WatchInfo.WATCH_IMAGE_AND_UPDATES)
 		{
 		  oDump.Append("Type : image and updates" + "\n");
 		}
@@ -83,7 +83,7 @@ namespace com.prideren.omne.ose
 
 	for (int i = 0; i < aiFlds.Length; i++)
 	{
-		if (aiFlds[i] < 0 || aiFlds[i] > 65536)
+		if (aiFlds[i] < 0 || aiFlds[i] > RqInfo.MAX_FIELDS)
 		{
 		  throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "addSubscription");
 		}

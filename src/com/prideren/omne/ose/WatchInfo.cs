@@ -104,12 +104,12 @@ namespace com.prideren.omne.ose
             {
                 if (asKeys[i] == null || asKeys[i].Length == 0)
                 {
-                    throw OMErrors.OMcreate(6, this, "WatchInfo");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "WatchInfo");
                 }
             }
             if (iType != WATCH_IMAGE && iType != WATCH_UPDATES && iType != WATCH_IMAGE_AND_UPDATES)
             {
-                throw OMErrors.OMcreate(6, this, "WatchInfo");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "WatchInfo");
             }
 
             PRO_asKeys = new string[asKeys.Length];
@@ -173,7 +173,7 @@ namespace com.prideren.omne.ose
             PRO_bActivated = bActivated;
             PRO_sUpdateRq = sUpdateRq;
             PRO_sUpdateCancelRq = sUpdateCancelRq;
-            PRO_lLastProcSeqNum = -1;
+            PRO_lLastProcSeqNum = OmneStreamEngine.INITIAL_SEQ_NUM;
         }
 
         //create subscription only
@@ -196,23 +196,23 @@ namespace com.prideren.omne.ose
             }
             if (aiFlds.Length != asData.Length)
             {
-                throw OMErrors.OMcreate(6, this, "WatchInfo");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "WatchInfo");
             }
             for (int i = 0; i < aiFlds.Length; i++)
             {
-                if (aiFlds[i] < 0 || aiFlds[i] > 65536)
+                if (aiFlds[i] < 0 || aiFlds[i] > RqInfo.MAX_FIELDS)
                 {
-                    throw OMErrors.OMcreate(6, this, "WatchInfo");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "WatchInfo");
                 }
                 if (aiFlds[i] >= RqInfo.MNM_RSVD_MIN && aiFlds[i] <= RqInfo.MNM_RSVD_MAX)
                 {
-                    throw OMErrors.OMcreate(6, this, "WatchInfo");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "WatchInfo");
                 }
                 for (int j = 0; j < RqInfo.PRO_aiRsvd.Length; j++)
                 {
                     if (aiFlds[i] == RqInfo.PRO_aiRsvd[j])
                     {
-                        throw OMErrors.OMcreate(6, this, "WatchInfo");
+                        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "WatchInfo");
                     }
                 }
             }
@@ -246,7 +246,7 @@ namespace com.prideren.omne.ose
             PRO_bActivated = bActivated;
             PRO_sUpdateRq = sUpdateRq;
             PRO_sUpdateCancelRq = sUpdateCancelRq;
-            PRO_lLastProcSeqNum = -1;
+            PRO_lLastProcSeqNum = OmneStreamEngine.INITIAL_SEQ_NUM;
         }
 
         /**************************************
@@ -359,7 +359,7 @@ namespace com.prideren.omne.ose
         {
             if (lFlashInterval <= 0)
             {
-                throw OMErrors.OMcreate(6, this, "setFlashInterval");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "setFlashInterval");
             }
             PRO_lFlashInterval = lFlashInterval;
         }
@@ -710,7 +710,7 @@ namespace com.prideren.omne.ose
         {
             if (PRO_iType != WATCH_IMAGE && PRO_iType != WATCH_IMAGE_AND_UPDATES)
             {
-                throw OMErrors.OMcreate(6, this, "expandImage");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "expandImage");
             }
             if ((object)PRO_oRqInfo == null || (object)PRO_oRequest == null)
             {
@@ -723,7 +723,7 @@ namespace com.prideren.omne.ose
         {
             if (PRO_iType != WATCH_IMAGE && PRO_iType != WATCH_IMAGE_AND_UPDATES)
             {
-                throw OMErrors.OMcreate(6, this, "expandImage");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "expandImage");
             }
             if ((object)PRO_oRqInfo == null || (object)PRO_oRequest == null)
             {
@@ -767,19 +767,19 @@ namespace com.prideren.omne.ose
             for (int i = 0; i < aoFld.Length; i++)
             {
                 iId = aoFld[i].OMgetFieldId();
-                if (iId < 0 || iId > 65536)
+                if (iId < 0 || iId > RqInfo.MAX_FIELDS)
                 {
-                    throw OMErrors.OMcreate(6, this, "expand");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "expand");
                 }
                 if (iId >= RqInfo.MNM_RSVD_MIN && iId <= RqInfo.MNM_RSVD_MAX)
                 {
-                    throw OMErrors.OMcreate(6, this, "expand");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "expand");
                 }
                 for (int j = 0; j < RqInfo.PRO_aiRsvd.Length; j++)
                 {
                     if (iId == RqInfo.PRO_aiRsvd[j])
                     {
-                        throw OMErrors.OMcreate(6, this, "expand");
+                        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "expand");
                     }
                 }
             }
@@ -834,19 +834,19 @@ namespace com.prideren.omne.ose
             for (int i = 0; i < aoFld.Length; i++)
             {
                 iId = aoFld[i].OMgetFieldId();
-                if (iId < 0 || iId > 65536)
+                if (iId < 0 || iId > RqInfo.MAX_FIELDS)
                 {
-                    throw OMErrors.OMcreate(6, this, "contract");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "contract");
                 }
                 if (iId >= RqInfo.MNM_RSVD_MIN && iId <= RqInfo.MNM_RSVD_MAX)
                 {
-                    throw OMErrors.OMcreate(6, this, "contract");
+                    throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "contract");
                 }
                 for (int j = 0; j < RqInfo.PRO_aiRsvd.Length; j++)
                 {
                     if (iId == RqInfo.PRO_aiRsvd[j])
                     {
-                        throw OMErrors.OMcreate(6, this, "contract");
+                        throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "contract");
                     }
                 }
             }
@@ -1029,7 +1029,7 @@ namespace com.prideren.omne.ose
             OMField[] aoFld = null;
             if (asKeys.Length != aiKeys.Length)
             {
-                throw OMErrors.OMcreate(6, this, "buildImageRq");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "buildImageRq");
             }
             for (int i = 0, n = aiKeys.Length; i < n; i++)
             {
@@ -1137,7 +1137,7 @@ namespace com.prideren.omne.ose
                 {
                     try
                     {
-                        PRO_oNotify.notify(oNm, WATCH_IMAGE, this, PRO_oContext);
+                        PRO_oNotify.notify(oNm, OmneStreamEngine.IMAGE_CB, this, PRO_oContext);
                         PRO_lCallbackFired++;
                     }
                     catch (Exception)
@@ -1173,7 +1173,7 @@ namespace com.prideren.omne.ose
                     {
                         try
                         {
-                            PRO_oNotify.notify(oNm, WATCH_UPDATES, this, PRO_oContext);
+                            PRO_oNotify.notify(oNm, OmneStreamEngine.UPDATE_CB, this, PRO_oContext);
                         }
                         catch (Exception)
                         {
@@ -1234,14 +1234,14 @@ namespace com.prideren.omne.ose
                                 for (i = 0, iSize = oList.Count; i < iSize; i++)
                                 {
                                     oTmp = (OMNM)oList[i];
-                                    PRO_oNotify.notify(oTmp, WATCH_UPDATES, this, PRO_oContext);
+                                    PRO_oNotify.notify(oTmp, OmneStreamEngine.UPDATE_CB, this, PRO_oContext);
                                     PRO_lCallbackFired++;
                                 }
                             }
                             else
                             {
                                 //no cache, issue callback on the single one
-                                PRO_oNotify.notify(PRO_oCurNm, WATCH_UPDATES, this, PRO_oContext);
+                                PRO_oNotify.notify(PRO_oCurNm, OmneStreamEngine.UPDATE_CB, this, PRO_oContext);
                                 PRO_lCallbackFired++;
                             }
                         }
@@ -1273,7 +1273,7 @@ namespace com.prideren.omne.ose
                     try
                     {
                         PRO_oNotify.notify(oNm,
-                              4,
+                              OmneStreamEngine.FLASH_ON_CB,
                               this,
                               PRO_oContext);
                         PRO_lCallbackFired++;
@@ -1301,7 +1301,7 @@ namespace com.prideren.omne.ose
                     try
                     {
                         PRO_oNotify.notify(null,
-                              5,
+                              OmneStreamEngine.FLASH_OFF_CB,
                               this,
                               PRO_oContext);
                         PRO_lCallbackFired++;
@@ -1324,7 +1324,7 @@ namespace com.prideren.omne.ose
                     try
                     {
                         PRO_oNotify.notify(null,
-                              WATCH_IMAGE_AND_UPDATES,
+                              OmneStreamEngine.TIMEOUT_CB,
                               this,
                               PRO_oContext);
                         PRO_lCallbackFired++;

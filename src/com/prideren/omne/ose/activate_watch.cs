@@ -10,12 +10,12 @@ namespace com.prideren.omne.ose
         public override void OMrunPage(OMNEVerse oVerse, string sDeviceName, OMNM oReadNM, OMMessage oWriteMsg, string sLang)
         {
             OmneStreamEngine oEngine = getEngine(oVerse, oReadNM);
-            int iIndex = OMPage.getParamInt(oReadNM, 53005);
+            int iIndex = OMPage.getParamInt(oReadNM, OmneStreamEngineCmd.OM_DICT_INDEX_FIELD);
 
             System.Collections.IList theWatchList = oEngine.getWatchList();
             if (iIndex < 0 || iIndex >= theWatchList.Count)
             {
-                throw OMErrors.OMcreate(6, this, "activate_watch");
+                throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "activate_watch");
             }
 
             oEngine.activateWatch((WatchInfo) theWatchList[iIndex]);

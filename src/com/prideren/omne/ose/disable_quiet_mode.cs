@@ -23,7 +23,7 @@ namespace com.prideren.omne.ose
 		{
 		  try
 		  {
-			oSe.PRO_oCmdCb.notify(2, (OMNM)null);
+			oSe.PRO_oCmdCb.notify(OmneStreamEngine.DISABLE_QUIET_MODE, null);
 		  }
 		  catch (System.Exception)
 		  {

@@ -13,12 +13,12 @@ public class display_requests_pending_resumption : OmneStreamEnginePage {
 
   public override void OMrunPage (OMNEVerse oVerse, string sDeviceName, OMNM oReadNM, OMMessage oWriteMsg, string sLang) {
     OmneStreamEngine oSe = getEngine (oVerse, oReadNM);
-    string sScope = OMPage.getOptParam (oReadNM, 20001);
+    string sScope = OMPage.getOptParam (oReadNM, OmneStreamEngineCmd.OM_DICT_REPORT_TYPE);
     bool fAll = false;
     if (sScope != "") {
       if (sScope.CompareTo ("all")==0) { fAll = true; }
       else {
-        throw OMErrors.OMcreate (6, this, "display_requests_pending_resumption");
+        throw OMErrors.OMcreate (OMErrors.OM_PROTOCOL, this, "display_requests_pending_resumption");
       }
     }
 

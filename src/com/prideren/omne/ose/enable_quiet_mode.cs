@@ -17,7 +17,7 @@ public class enable_quiet_mode : OseStdPage
     {
       try
       {
-        oSe.PRO_oCmdCb.notify(1, null);
+        oSe.PRO_oCmdCb.notify(OmneStreamEngine.ENABLE_QUIET_MODE, null);
       }
       catch (Exception)
       {

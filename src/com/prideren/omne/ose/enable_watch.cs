@@ -18,12 +18,12 @@ namespace com.prideren.omne.ose
 		{
 			OmneStreamEngine oVE = getEngine(oVerse, oReadNM);
 			
-			int iId = OMPage.getParamInt(oReadNM, 53005);
+			int iId = OMPage.getParamInt(oReadNM, OmneStreamEngineCmd.OM_DICT_INDEX_FIELD);
 			System.Collections.IList l = oVE.getWatchList();
 			
 			if (iId < 0 || iId >= l.Count)
 			{
-				throw OMErrors.OMcreate(6, this, "enable_watch");
+				throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "enable_watch");
 			}
 			
 			oVE.enableWatch((WatchInfo) l[iId]);

@@ -35,12 +35,12 @@ namespace com.prideren.omne.ose
               if (oInfo.isActivated() && !oInfo.isTacit())
           {
 
-                if (oInfo.getType() == 2 || oInfo.getType() == 3)
+                if (oInfo.getType() == WatchInfo.WATCH_UPDATES || oInfo.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES)
                 {
                   oSe.PRO_oChannel.sendRawMsg(oInfo.buildUpdatesRq());
             }
 
-                if (oInfo.getType() == 1 || oInfo.getType() == 3)
+                if (oInfo.getType() == WatchInfo.WATCH_IMAGE || oInfo.getType() == WatchInfo.WATCH_IMAGE_AND_UPDATES)
                 {
                   oInfo.PRO_oRequest.OMreset();
 

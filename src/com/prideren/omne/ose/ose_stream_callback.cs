@@ -173,7 +173,7 @@ public class ose_stream_callback : OmneChannelRqRpCB {
       if (!oWatch.PRO_bDeleted) {
         oVE.PRO_oCallOut.OMinsert (oWatch.PRO_oFlasher, oWatch,false,
                                    oWatch.PRO_lFlashInterval);
-        oWatch.PRO_lLastMsg = (System.DateTime.Now.Ticks - 621355968000000000L) / TimeSpan.TicksPerMillisecond;
+        oWatch.PRO_lLastMsg = (System.DateTime.Now.Ticks - System.DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond;
       }
     }
   }

@@ -27,15 +27,15 @@ namespace com.prideren.omne.ose
 
 		if (ss.CompareTo("image") == 0)
 		{
-		  iType = 1;
+		  iType = WatchInfo.WATCH_IMAGE;
 		}
 		else if (ss.CompareTo("updates") == 0)
 		{
-		  iType = 2;
+		  iType = WatchInfo.WATCH_UPDATES;
 		}
 		else if (ss.CompareTo("both") == 0)
 		{
-		  iType = 3;
+		  iType = WatchInfo.WATCH_IMAGE_AND_UPDATES;
 		}
 		else
 		{

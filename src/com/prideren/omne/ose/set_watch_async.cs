@@ -16,11 +16,11 @@ public class set_watch_async : OmneStreamEnginePage
   public override void OMrunPage(OMNEVerse oVerse, string sDeviceName, OMNM oReadNM, OMMessage oWriteMsg, string sLang)
   {
     OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
-    int iIndex = OMPage.getParamInt(oReadNM, 53005);
+    int iIndex = OMPage.getParamInt(oReadNM, OmneStreamEngineCmd.OM_DICT_INDEX_FIELD);
     IList oWatches = oSe.getWatchList();
     if (iIndex < 0 || iIndex >= oWatches.Count)
     {
-      throw OMErrors.OMcreate(6, this, "set_watch_async");
+      throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "set_watch_async");
     }
 
     oSe.setAsync((WatchInfo)oWatches[iIndex]);
