@@ -1005,7 +1005,6 @@ public class OmneStreamEngine : OMPrimal {
         }
 
       oRqInfo = oWatch.getRqInfo();
-      oWatch.getRqObj(); 
       aiKeys = oRqInfo.getKeys();
       aoKeys = new OMField[aiKeys.Length];
       if (aiKeys.Length != asKeyData.Length) {
@@ -1699,22 +1698,21 @@ public class OmneStreamEngine : OMPrimal {
                               int[] aiFlds,
                               string[] asData) {
 
-    ElseCounter oEC, oRetVal;
+    ElseCounter oEC;
     WatchInfo oWatch;
     
     lock(this) {
       oWatch = addWatch(
            aiFlds,
            asData,
-           (WatchCb)PRO_oCounterCB,
-           (object)null,
+           PRO_oCounterCB,
+           null,
            true);
       oEC = new ElseCounter(oWatch);
       oWatch.PRO_oContext = oEC; // loop back
       PRO_oElseCounters.Add(oEC);
-      oRetVal = oEC;
     }
-    return oRetVal;
+    return oEC;
   }
 
   public void removeElseCounter(ElseCounter oCounter) {
@@ -2119,8 +2117,8 @@ public class OmneStreamEngine : OMPrimal {
           this, "initOmneStreamEngine");
     }
 
-    PRO_sDevice = new String(sDevice.ToCharArray());
-    PRO_sName = new String(sName.ToCharArray());
+    PRO_sDevice = sDevice;
+    PRO_sName = sName;
     PRO_oSubs = new OMSubscriptions();
     PRO_oFilterSubs = new OMSubscriptions();
     PRO_oTimeOutHandler = new TimeOutHandler();

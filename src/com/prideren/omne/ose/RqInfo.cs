@@ -73,7 +73,7 @@ public class RqInfo : OMPrimal
             PRO_aiKeys[i] = aiKeys[i];
         }
 
-        PRO_sRqName = new String(sRqName.ToCharArray());
+        PRO_sRqName = sRqName;
     }
 	
 	/// <summary> Method to return the request name.

@@ -95,7 +95,7 @@ namespace com.prideren.omne.ose
 
             OMField[] aoFlds;
             OMField[] oPair;
-            if ((object)oRqInfo == null || asKeys == null || oNotify == null || sUpdateRq == null || sUpdateCancelRq == null)
+            if (oRqInfo == null || asKeys == null || oNotify == null || sUpdateRq == null || sUpdateCancelRq == null)
             {
                 throw OMErrors.OMcreate(11, this, "WatchInfo");
             }
@@ -421,7 +421,7 @@ namespace com.prideren.omne.ose
         //attach a filter
         public virtual void attachFilter(FilterInfo oFilter)
         {
-            if ((object)oFilter == null)
+            if (oFilter == null)
             {
                 throw OMErrors.OMcreate(11, this, "WatchInfo");
             }
@@ -431,7 +431,7 @@ namespace com.prideren.omne.ose
 
         public virtual void detachFilter(FilterInfo oFilter)
         {
-            if ((object)oFilter == null)
+            if (oFilter == null)
             {
                 throw OMErrors.OMcreate(11, this, "WatchInfo");
             }
@@ -617,12 +617,12 @@ namespace com.prideren.omne.ose
             oBuffer.Append("\n");
             if (bShowRq == true)
             {
-                if ((object)PRO_oRequest != null)
+                if (PRO_oRequest != null)
                 {
                     PRO_oRequest.OMdump(false, oBuffer);
                 }
             }
-            if ((object)PRO_oCache != null)
+            if (PRO_oCache != null)
             {
                 PRO_oCache.dump(oBuffer);
             }
@@ -712,7 +712,7 @@ namespace com.prideren.omne.ose
             {
                 throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "expandImage");
             }
-            if ((object)PRO_oRqInfo == null || (object)PRO_oRequest == null)
+            if (PRO_oRqInfo == null || PRO_oRequest == null)
             {
                 throw OMErrors.OMcreate(11, this, "expandImage");
             }
@@ -725,7 +725,7 @@ namespace com.prideren.omne.ose
             {
                 throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "expandImage");
             }
-            if ((object)PRO_oRqInfo == null || (object)PRO_oRequest == null)
+            if (PRO_oRqInfo == null || PRO_oRequest == null)
             {
                 throw OMErrors.OMcreate(11, this, "expandImage");
             }
@@ -1073,7 +1073,7 @@ namespace com.prideren.omne.ose
         {
             lock (this)
             {
-                if ((object)PRO_oCache != null)
+                if (PRO_oCache != null)
                 {
                     throw OMErrors.OMcreate(8, this, "setMux");
                 }
@@ -1085,7 +1085,7 @@ namespace com.prideren.omne.ose
         {
             lock (this)
             {
-                if ((object)PRO_oCache != null)
+                if (PRO_oCache != null)
                 {
                     throw OMErrors.OMcreate(8, this, "setMux");
                 }
@@ -1097,7 +1097,7 @@ namespace com.prideren.omne.ose
         {
             lock (this)
             {
-                if ((object)PRO_oCache == null)
+                if (PRO_oCache == null)
                 {
                     throw OMErrors.OMcreate(11, this, "cleartMux");
                 }
@@ -1184,7 +1184,7 @@ namespace com.prideren.omne.ose
                     //watch is polled merge it
                     else
                     {
-                        if ((object)PRO_oCache != null)
+                        if (PRO_oCache != null)
                         {
                             //there is a mux, update it
                             PRO_oCache.update(oNm);
@@ -1227,7 +1227,7 @@ namespace com.prideren.omne.ose
                         {
                             //make a new merged update
                             oNm = new OMNM();
-                            if ((object)PRO_oCache != null)
+                            if (PRO_oCache != null)
                             {
                                 //cache is there, pick up update list and issue callback for each item on it
                                 oList = PRO_oCache.getChanged();

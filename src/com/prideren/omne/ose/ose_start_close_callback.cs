@@ -11,7 +11,6 @@ public class ose_start_close_callback : OMStdOpenCloseCB
 
   public override void OMcall(string sDeviceName, Object oContext)
   {
-    OmneStreamEngine oOse = (OmneStreamEngine) oContext;
   }
 }
 }
