@@ -150,27 +150,27 @@ namespace com.prideren.omne.ose
 
 		System.Text.StringBuilder oDump = new System.Text.StringBuilder();
 		System.Text.StringBuilder oKey = new System.Text.StringBuilder();
-		OMField[] aiKeys;
+		OMField[] aoKeys;
 		ElseMeter oMeter;
 		System.Collections.IList oList;
 		string sKey;
 		System.DateTime oNow = System.DateTime.Now;
 
-		aiKeys = PRO_oWatch.getSubscriptions();
+		aoKeys = PRO_oWatch.getSubscriptions();
 
 		int i;
-		double ff, dd, rr;
-		long tt, mm;
-		for (i = 0; i < aiKeys.Length; i++)
+		double dSeconds, dMsgRate, dByteRate;
+		long lSeconds, lMillis;
+		for (i = 0; i < aoKeys.Length; i++)
 		{
-		  oKey.Append(aiKeys[i].OMgetFieldId());
+		  oKey.Append(aoKeys[i].OMgetFieldId());
 		  oKey.Append("<");
-		  if (aiKeys[i].OMgetCurLen() > 0)
+		  if (aoKeys[i].OMgetCurLen() > 0)
 		  {
-			oKey.Append(aiKeys[i].OMgetDataString());
+			oKey.Append(aoKeys[i].OMgetDataString());
 		  }
 		  oKey.Append(">");
-		  if (i < aiKeys.Length - 1)
+		  if (i < aoKeys.Length - 1)
 		  {
 			oKey.Append(".");
 		  }
@@ -182,38 +182,38 @@ namespace com.prideren.omne.ose
 		TimeSpan resetTime = oNow.Subtract(PRO_oResetTime);
 
 		oDump.Append("     Key : " + sKey + "\n");
-		tt = (PRO_oStartTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
-		mm = PRO_oStartTime.Millisecond;
-		oDump.Append(" Started : " + tt + ".");
-		oDump.Append("" + mm.ToString("000"));
+		lSeconds = (PRO_oStartTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
+		lMillis = PRO_oStartTime.Millisecond;
+		oDump.Append(" Started : " + lSeconds + ".");
+		oDump.Append("" + lMillis.ToString("000"));
 		oDump.Append(" (" + (long)totalTime.TotalSeconds + ".");
 		oDump.Append(totalTime.Milliseconds.ToString("000"));
 		oDump.Append(" seconds ago)\n");
 
-		tt = (PRO_oResetTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
-		mm = PRO_oResetTime.Millisecond;
-		oDump.Append("   Reset : " + tt + ".");
-		oDump.Append("" + mm.ToString("000"));
+		lSeconds = (PRO_oResetTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
+		lMillis = PRO_oResetTime.Millisecond;
+		oDump.Append("   Reset : " + lSeconds + ".");
+		oDump.Append("" + lMillis.ToString("000"));
 		oDump.Append(" (" + (long)resetTime.TotalSeconds + ".");
 		oDump.Append(resetTime.Milliseconds.ToString("000"));
 		oDump.Append(" seconds ago)\n");
 		oDump.Append("\n");
 
-		ff = resetTime.TotalSeconds;
-		if (ff == 0)
+		dSeconds = resetTime.TotalSeconds;
+		if (dSeconds == 0)
 		{
-		  ff = 1;
+		  dSeconds = 1;
 		}
 
 		if (PRO_oCounters == null)
 		{
-		  dd = PRO_oMeter.PRO_lMsgs / ff;
-		  rr = PRO_oMeter.PRO_lBytes / ff;
+		  dMsgRate = PRO_oMeter.PRO_lMsgs / dSeconds;
+		  dByteRate = PRO_oMeter.PRO_lBytes / dSeconds;
 
 		  oDump.Append("Messages : " + string.Format("{0,12}", PRO_oMeter.PRO_lMsgs) + " ");
-		  oDump.Append("(" + string.Format("{0,12:0.000}", dd) + " per sec)\n");
+		  oDump.Append("(" + string.Format("{0,12:0.000}", dMsgRate) + " per sec)\n");
 		  oDump.Append("   Bytes : " + string.Format("{0,12}", PRO_oMeter.PRO_lBytes) + " ");
-		  oDump.Append("(" + string.Format("{0,12:0.000}", rr) + " per sec)\n");
+		  oDump.Append("(" + string.Format("{0,12:0.000}", dByteRate) + " per sec)\n");
 
 		}
 		else
@@ -230,19 +230,19 @@ namespace com.prideren.omne.ose
 			sKey = (string)oList[i];
 			oMeter = (ElseMeter)PRO_oCounters[sKey];
 
-			dd = oMeter.PRO_lMsgs / ff;
-			rr = oMeter.PRO_lBytes / ff;
+			dMsgRate = oMeter.PRO_lMsgs / dSeconds;
+			dByteRate = oMeter.PRO_lBytes / dSeconds;
 
-			oDump.Append(string.Format("{0,12}   {1,12:0.000}   {2,12}   {3,12:0.000}    ", oMeter.PRO_lMsgs, dd, oMeter.PRO_lBytes, rr));
+			oDump.Append(string.Format("{0,12}   {1,12:0.000}   {2,12}   {3,12:0.000}    ", oMeter.PRO_lMsgs, dMsgRate, oMeter.PRO_lBytes, dByteRate));
 			oDump.Append(sKey);
 			oDump.Append("\n");
 		  }
 
-		  dd = PRO_oMeter.PRO_lMsgs / ff;
-		  rr = PRO_oMeter.PRO_lBytes / ff;
+		  dMsgRate = PRO_oMeter.PRO_lMsgs / dSeconds;
+		  dByteRate = PRO_oMeter.PRO_lBytes / dSeconds;
 
 		  oDump.Append("\n");
-		  oDump.Append(string.Format("{0,12}   {1,12:0.000}   {2,12}   {3,12:0.000}    ", PRO_oMeter.PRO_lMsgs, dd, PRO_oMeter.PRO_lBytes, rr));
+		  oDump.Append(string.Format("{0,12}   {1,12:0.000}   {2,12}   {3,12:0.000}    ", PRO_oMeter.PRO_lMsgs, dMsgRate, PRO_oMeter.PRO_lBytes, dByteRate));
 		  oDump.Append("Total");
 		  oDump.Append("\n");
 		}
@@ -283,23 +283,23 @@ namespace com.prideren.omne.ose
 		return sb.ToString();
 	  }
 
-	  private string getKey(string[] sKeys)
+	  private string getKey(string[] asKeys)
 	  {
 
 		System.Text.StringBuilder sb = new System.Text.StringBuilder();
-		OMField[] aiFids = PRO_oWatch.getSubscriptions();
+		OMField[] aoFids = PRO_oWatch.getSubscriptions();
 		int iFid;
 		string sVal;
 
-		if (aiFids.Length != sKeys.Length)
+		if (aoFids.Length != asKeys.Length)
 		{
 		  throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "getKey");
 		}
 
-		for (int i = 0; i < sKeys.Length; i++)
+		for (int i = 0; i < asKeys.Length; i++)
 		{
-		  iFid = aiFids[i].OMgetFieldId();
-		  sVal = sKeys[i];
+		  iFid = aoFids[i].OMgetFieldId();
+		  sVal = asKeys[i];
 		  sb.Append(iFid + "=" + sVal + " ");
 		}
 

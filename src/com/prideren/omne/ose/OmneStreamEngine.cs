@@ -1368,9 +1368,9 @@ public class OmneStreamEngine : OMPrimal {
       // careful because watches get removed from list
       IList oTmp  = new ArrayList(PRO_oWatches); 
       for (c = 0, l = oTmp.Count; c < l; c++) {
-        WatchInfo wob = (WatchInfo)oTmp[c];
-        if (!wob.isTacit()) {
-          removeWatch(wob);
+        WatchInfo oWatch = (WatchInfo)oTmp[c];
+        if (!oWatch.isTacit()) {
+          removeWatch(oWatch);
         }
       }
     }

@@ -14,12 +14,12 @@ namespace com.prideren.omne.ose
 		/// </summary>
 		public void  update(com.prideren.omne.om.Observable oRq, object oArg)
 		{
-			OMRequest oRq_x = (OMRequest) oRq;
+			OMRequest oRequest = (OMRequest) oRq;
 			RqCb oCallback = (RqCb) oArg;
 			
 			try
 			{
-				oCallback.notify(oRq_x, null, null);
+				oCallback.notify(oRequest, null, null);
 			}
 			catch (OMException)
 			{

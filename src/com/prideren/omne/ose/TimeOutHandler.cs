@@ -18,8 +18,8 @@ public class TimeOutHandler: com.prideren.omne.om.Observer
 	/// </summary>
 	public void  update(com.prideren.omne.om.Observable oRq, object oArg)
 	{
-			OMRequest oRq_x = (OMRequest) oRq;
-			WatchInfo oWatch = (WatchInfo) oRq_x.OMgetContext();
+			OMRequest oRequest = (OMRequest) oRq;
+			WatchInfo oWatch = (WatchInfo) oRequest.OMgetContext();
 			oWatch.notifyTimeOut();
         }
     }

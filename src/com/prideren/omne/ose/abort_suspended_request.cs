@@ -18,9 +18,9 @@ namespace com.prideren.omne.ose
 
 		OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
 
-		string ss = getParam(oReadNM, OmneStreamEngineCmd.OM_DICT_GENERIC_PARAMETER);
+		string sKey = getParam(oReadNM, OmneStreamEngineCmd.OM_DICT_GENERIC_PARAMETER);
 
-		if (!oSe.abortSuspRq(ss))
+		if (!oSe.abortSuspRq(sKey))
 		{
 		  throw OMErrors.OMcreate(7, this, "abort_suspended_request");
 		}

@@ -12,11 +12,11 @@ public class display_callout_info : OmneStreamEnginePage
   public override void OMrunPage(OMNEVerse oVerse, string sDeviceName, OMNM oReadNM, OMMessage oWriteMsg, string sLang)
   {
     OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
-    OMNM oNm1 = new OMNM();
+    OMNM oNm = new OMNM();
 
     System.Text.StringBuilder oBuf = new System.Text.StringBuilder();
     oSe.PRO_oCallOut.OMdump(oBuf);
-    OMPage.appendText(oWriteMsg, oNm1, oBuf.ToString());
+    OMPage.appendText(oWriteMsg, oNm, oBuf.ToString());
   }
 }
 }

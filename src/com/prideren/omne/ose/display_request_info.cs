@@ -20,13 +20,13 @@ namespace com.prideren.omne.ose
 
 		OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
 
-		string ss;
+		string sReport;
 		bool bAll = false;
 
-		ss = getOptParam(oReadNM, OmneStreamEngineCmd.OM_DICT_REPORT_TYPE);
-		if (ss != "")
+		sReport = getOptParam(oReadNM, OmneStreamEngineCmd.OM_DICT_REPORT_TYPE);
+		if (sReport != "")
 		{
-		  if (ss.CompareTo("all") == 0)
+		  if (sReport.CompareTo("all") == 0)
 		  {
 			bAll = true;
 		  }

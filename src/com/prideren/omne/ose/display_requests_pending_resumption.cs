@@ -26,14 +26,14 @@ public class display_requests_pending_resumption : OmneStreamEnginePage {
     for (int i=0; i<oRqs.Count; i++) {
       OMRequest oRq = (OMRequest) oRqs [i];
       {
-        OMNM oNm1 = new OMNM ();
+        OMNM oNm = new OMNM ();
 
         StringBuilder oBuf = new StringBuilder ();
         oBuf.Append (OMMisc.OMrightAdjust (System.Convert.ToString (i), 8));
         oBuf.Append (": ");
         oRq.OMdump (fAll, oBuf);
-        OMPage.addLine (oNm1);
-        OMPage.appendText (oWriteMsg, oNm1, oBuf.ToString ());
+        OMPage.addLine (oNm);
+        OMPage.appendText (oWriteMsg, oNm, oBuf.ToString ());
       }
     }
   }

@@ -21,7 +21,7 @@ namespace com.prideren.omne.ose
 
 		OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
 
-		string ss;
+		string sReport;
 		OMNM oNm;
 		WatchInfo oInfo;
 		string sIndex;
@@ -29,12 +29,12 @@ namespace com.prideren.omne.ose
 		StringBuilder sb;
 
 		bool bAll = false;
-		int ii = 0;
+		int iIndex = 0;
 
-		ss = getOptParam(oReadNM, OmneStreamEngineCmd.OM_DICT_REPORT_TYPE);
-		if (ss != "")
+		sReport = getOptParam(oReadNM, OmneStreamEngineCmd.OM_DICT_REPORT_TYPE);
+		if (sReport != "")
 		{
-		  if (ss.CompareTo("all") == 0)
+		  if (sReport.CompareTo("all") == 0)
 		  {
 			bAll = true;
 		  }
@@ -47,14 +47,14 @@ namespace com.prideren.omne.ose
 		sIndex = getOptParam(oReadNM, OmneStreamEngineCmd.OM_DICT_INDEX_FIELD);
 		if (sIndex != "")
 		{
-		  ii = getParamInt(oReadNM, OmneStreamEngineCmd.OM_DICT_INDEX_FIELD);
+		  iIndex = getParamInt(oReadNM, OmneStreamEngineCmd.OM_DICT_INDEX_FIELD);
 
 		  oList = oSe.getWatchList();
-		  if (ii < 0 || ii >= oList.Count)
+		  if (iIndex < 0 || iIndex >= oList.Count)
 		  {
 			throw OMErrors.OMcreate(OMErrors.OM_PROTOCOL, this, "display_watch_info");
 		  }
-		  oInfo = (WatchInfo)oList[ii];
+		  oInfo = (WatchInfo)oList[iIndex];
 
 		  oShowList = new System.Collections.ArrayList();
 		  oShowList.Add(oInfo);
@@ -72,7 +72,7 @@ namespace com.prideren.omne.ose
 		  oNm = new OMNM();
 		  sb = new StringBuilder();
 
-		  sb.Append("Watch #" + (sIndex != "" ? ii : i) + " (" + oInfo.GetHashCode() + ")" + "\n\n");
+		  sb.Append("Watch #" + (sIndex != "" ? iIndex : i) + " (" + oInfo.GetHashCode() + ")" + "\n\n");
 		  oInfo.dump(sb, bAll);
 
 		  appendText(oWriteMsg, oNm, sb.ToString());

@@ -20,9 +20,9 @@ namespace com.prideren.omne.ose
 
 		OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
 
-		int iFlags = getParamInt(oReadNM, OmneStreamEngineCmd.OM_DICT_GENERIC_PARAMETER);
+		int iLevel = getParamInt(oReadNM, OmneStreamEngineCmd.OM_DICT_GENERIC_PARAMETER);
 
-		oSe.enableTracing(iFlags);
+		oSe.enableTracing(iLevel);
 
 	  }
 

@@ -21,7 +21,7 @@ public class ose_stream_callback : OmneChannelRqRpCB {
 
     string sBlockType = oReadNM.OMgetDataString (24006, 0);
     bool bInMnm = false;
-    OMNM context = null;
+    OMNM oBlockNm = null;
     if (sBlockType != null) {
       if (sBlockType.CompareTo ("mnm") == 0) {
         {
@@ -30,7 +30,7 @@ public class ose_stream_callback : OmneChannelRqRpCB {
             {
               OMField oField = oReadNM.OMgetData (24005, 0);
               OMByteBuffer oBuffer = oField.OMgetData ();
-              context = new OMNM (oBuffer);
+              oBlockNm = new OMNM (oBuffer);
               bInMnm = true;
             }
           }
@@ -49,11 +49,11 @@ public class ose_stream_callback : OmneChannelRqRpCB {
     if (rq != null) {
       if (rq.OMconsume (oReadNM)) {
         if (bInMnm) {
-          bool bMore = context.OMfirst ();
+          bool bMore = oBlockNm.OMfirst ();
           while (bMore) {
-            addRspFlds (oReadNM, context);
-            rq.OMconsume (context);
-            bMore = context.OMnext ();
+            addRspFlds (oReadNM, oBlockNm);
+            rq.OMconsume (oBlockNm);
+            bMore = oBlockNm.OMnext ();
           }
         }
 
@@ -86,11 +86,11 @@ public class ose_stream_callback : OmneChannelRqRpCB {
       }
 
       if (bInMnm) {
-        bool bMore = context.OMfirst ();
+        bool bMore = oBlockNm.OMfirst ();
         while (bMore) {
-          addRspFlds (oReadNM, context);
-          procRq (engine, subrq, context);
-          bMore = context.OMnext ();
+          addRspFlds (oReadNM, oBlockNm);
+          procRq (engine, subrq, oBlockNm);
+          bMore = oBlockNm.OMnext ();
         }
       }
       else {
@@ -99,14 +99,14 @@ public class ose_stream_callback : OmneChannelRqRpCB {
     }
     else {
       if (bInMnm) {
-        bool bMore = context.OMfirst ();
+        bool bMore = oBlockNm.OMfirst ();
         while (bMore) {
-          addRspFlds (oReadNM, context);
-          if (hasResumeRq (engine, context)) {
-            sendAbort (engine, context);
+          addRspFlds (oReadNM, oBlockNm);
+          if (hasResumeRq (engine, oBlockNm)) {
+            sendAbort (engine, oBlockNm);
           }
 
-          bMore = context.OMnext ();
+          bMore = oBlockNm.OMnext ();
         }
       }
       else {
@@ -134,9 +134,9 @@ public class ose_stream_callback : OmneChannelRqRpCB {
         for (int j=0, size2=oList.Count; j<size2; j++) {
           FilterInfo filter = (FilterInfo) oList [j];
           filter.PRO_lMatches++;
-          System.Collections.IList fl = filter.PRO_oWatchList;
-          for (int k=0, size3=fl.Count; k<size3; k++) {
-            WatchInfo watch = (WatchInfo) fl [k];
+          System.Collections.IList oWatches = filter.PRO_oWatchList;
+          for (int k=0, size3=oWatches.Count; k<size3; k++) {
+            WatchInfo watch = (WatchInfo) oWatches [k];
             watch.PRO_lLastProcSeqNum = engine.PRO_lSeqNum;
           }
         }
@@ -216,9 +216,9 @@ public class ose_stream_callback : OmneChannelRqRpCB {
       }
 
       if (oRq.OMisDone () || !oRq.OMstoringRpMsgs ()) {
-        RqCb oCache = (RqCb) oRq.OMgetCbObj ();
+        RqCb oCb = (RqCb) oRq.OMgetCbObj ();
         try {
-          oCache.notify (oRq, oNm, oRq.OMgetContext ());
+          oCb.notify (oRq, oNm, oRq.OMgetContext ());
         }
         catch (Exception) {}
 

@@ -18,9 +18,9 @@ namespace com.prideren.omne.ose
 
 		OmneStreamEngine oSe = getEngine(oVerse, oReadNM);
 
-		string ss = getParam(oReadNM, OmneStreamEngineCmd.OM_DICT_GENERIC_PARAMETER);
+		string sKey = getParam(oReadNM, OmneStreamEngineCmd.OM_DICT_GENERIC_PARAMETER);
 
-		if (!oSe.resumeSuspRq(ss))
+		if (!oSe.resumeSuspRq(sKey))
 		{
 		  throw OMErrors.OMcreate(7, this, "resume_suspended_request");
 		}

@@ -22,18 +22,18 @@ namespace com.prideren.omne.ose
 
 		string sFile = getParam(oReadNM, OmneStreamEngineCmd.OM_DICT_FILE_NAME);
 
-		string ss = getOptParam(oReadNM, OmneStreamEngineCmd.OM_DICT_GENERIC_PARAMETER);
+		string sType = getOptParam(oReadNM, OmneStreamEngineCmd.OM_DICT_GENERIC_PARAMETER);
 		int iType;
 
-		if (ss.CompareTo("image") == 0)
+		if (sType.CompareTo("image") == 0)
 		{
 		  iType = WatchInfo.WATCH_IMAGE;
 		}
-		else if (ss.CompareTo("updates") == 0)
+		else if (sType.CompareTo("updates") == 0)
 		{
 		  iType = WatchInfo.WATCH_UPDATES;
 		}
-		else if (ss.CompareTo("both") == 0)
+		else if (sType.CompareTo("both") == 0)
 		{
 		  iType = WatchInfo.WATCH_IMAGE_AND_UPDATES;
 		}
