@@ -7,7 +7,7 @@ using Xunit;
 
 namespace OseTests {
 
-// jobs 7-12: enable/activate, polled and merged watches, flash, filters, else counters, watch finder
+// enable/activate, polled and merged watches, flash, filters, else counters, watch finder
 public class ControlTests {
   private const string CLIENT = " MNM_OMNESTREAMENGINE_NAME 1 client";
 

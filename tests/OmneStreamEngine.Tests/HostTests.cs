@@ -8,7 +8,7 @@ using Xunit;
 
 namespace OseTests {
 
-// jobs 15-20: hot spare, messages, timers and events, saved watch requests, displays, channel settings, dumps
+// hot spare, messages, timers and events, saved watch requests, displays, channel settings, dumps
 public class HostTests {
   private const string CLIENT = " MNM_OMNESTREAMENGINE_NAME 1 client";
 

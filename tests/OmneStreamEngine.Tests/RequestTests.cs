@@ -6,7 +6,7 @@ using Xunit;
 
 namespace OseTests {
 
-// jobs 13 and 14: requests, time-outs and suspended requests
+// requests, time-outs and suspended requests
 public class RequestTests {
   private static OMNM quote(string sKey, string sSrvc = "quotes") {
     OMNM oNm = Net.rq(sSrvc);

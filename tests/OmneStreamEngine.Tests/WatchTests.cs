@@ -5,7 +5,7 @@ using Xunit;
 
 namespace OseTests {
 
-// jobs 1-6: lifecycle, services, image, update, expand/contract and removal of watches
+// lifecycle, services, image, update, expand/contract and removal of watches
 public class WatchTests {
   private static int code(Action oCall) {
     return Assert.Throws<OMException>(oCall).OMgetLastError();
